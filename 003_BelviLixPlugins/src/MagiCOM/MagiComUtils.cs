@@ -13,8 +13,6 @@ using System.Xml.Linq;
 
 using BelviLix.Plugins.AutoCAD.Utils;
 using BelviLix.Plugins.Utils;
-using BelviLix.Plugins.MagiCOM.HPV;
-using BelviLix.Plugins.TalneFen;
 
 namespace BelviLix.Plugins.MagiCOM
 {
@@ -1444,8 +1442,8 @@ namespace BelviLix.Plugins.MagiCOM
                 bool isCircular,
                 double dim1,
                 double dim2,
-                double LDCoefficient,
-                bool IsSizeLocked)
+                double LDCoefficient = 0,
+                bool IsSizeLocked = false)
         {
             StringBuilder sb = new StringBuilder();
             XmlWriter xmlw = XmlWriter.Create(sb);
@@ -1578,7 +1576,7 @@ namespace BelviLix.Plugins.MagiCOM
                 double dim1,
                 double dim2,
                 double LDCoefficient,
-                bool IsSizeLocked)
+                bool IsSizeLocked = false)
         {
             return CreateDuct(acad_handle_1, pos_1, acad_handle_2, pos_2, SystemID, SystemTypeID, null, Normal, ductSerie, isCircular, dim1, dim2, LDCoefficient, IsSizeLocked);
         }

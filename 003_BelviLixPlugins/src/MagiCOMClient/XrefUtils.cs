@@ -12,6 +12,8 @@ using Autodesk.AutoCAD.Windows.Data;
 
 namespace BelviLix.Plugins.MagiCOMClient
 {
+    using Application = Autodesk.AutoCAD.ApplicationServices.Application;
+
     public class XrefUtils
     {
         /// <summary>

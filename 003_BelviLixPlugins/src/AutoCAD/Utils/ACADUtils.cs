@@ -13,6 +13,8 @@ using System.IO;
 
 namespace BelviLix.Plugins.AutoCAD.Utils
 {
+    using Application = Autodesk.AutoCAD.ApplicationServices.Application;
+
     public class ACADUtils
     {
         static ACADUtils()
@@ -384,6 +386,10 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                             else if (psr.Status == PromptStatus.Error)
                             {
                                 retVal = SelectObjectsRetVal.Error;
+                            }
+                            else if (psr.Status == PromptStatus.None)
+                            {
+                                retVal = SelectObjectsRetVal.None;
                             }
                             else
                             {

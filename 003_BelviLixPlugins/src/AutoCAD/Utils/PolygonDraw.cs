@@ -14,6 +14,8 @@ using System.Collections.Generic;
 
 namespace BelviLix.Plugins.AutoCAD.Utils
 {
+    using Application = Autodesk.AutoCAD.ApplicationServices.Application;
+
     public class PolygonDraw
     {
         /// <summary>

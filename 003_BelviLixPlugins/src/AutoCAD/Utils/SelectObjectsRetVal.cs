@@ -11,7 +11,8 @@ namespace BelviLix.Plugins.AutoCAD.Utils
     {
         OK = 0,
         Cancelled = 1,
-        Error = 2
+        Error = 2,
+        None = 3
     }
 
 }

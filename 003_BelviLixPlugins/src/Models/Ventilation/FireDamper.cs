@@ -1,0 +1,9 @@
+namespace BelviLix.Plugins.Models.Ventilation
+{
+    /// <summary>
+    /// A fire damper.
+    /// </summary>
+    public class FireDamper : AirDevice
+    {
+    }
+}
