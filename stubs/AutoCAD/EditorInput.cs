@@ -173,6 +173,15 @@ namespace Autodesk.AutoCAD.EditorInput
         public KeywordCollection Keywords { get; } = new KeywordCollection();
     }
 
+    public class PromptStringOptions : PromptOptions
+    {
+        public PromptStringOptions(string message) : base(message)
+        {
+        }
+
+        public bool AllowSpaces { get; set; }
+    }
+
     public class PromptPointOptions : PromptOptions
     {
         public PromptPointOptions(string message) : base(message)
@@ -375,6 +384,15 @@ namespace Autodesk.AutoCAD.EditorInput
         public PromptPointResult GetPoint(string message)
         {
             return ToPointResult(Next());
+        }
+
+        /// <summary>
+        /// Returns the next string of Responses as the text typed.
+        /// </summary>
+        public PromptResult GetString(PromptStringOptions options)
+        {
+            object input = Next();
+            return input is string text ? new PromptResult(PromptStatus.OK, text) : new PromptResult(StatusOf(input), null);
         }
 
         public PromptDoubleResult GetDistance(PromptDistanceOptions options)

@@ -72,7 +72,7 @@ namespace BelviLix.Plugins.Models
         public bool SupportMcDatabaseProducts { get; private set; }
 
         /// <summary>
-        /// Gets the file name of the plug-in's QPD database.
+        /// Gets the path of the plug-in's QPD database, beside the settings file.
         /// </summary>
         public string QpdDBFilename { get; private set; }
 
@@ -133,7 +133,7 @@ namespace BelviLix.Plugins.Models
                 XRecordApplicationName = (string)root.Element("XRecordApplicationName"),
                 XRecordVariableName = (string)root.Element("XRecordVariableName"),
                 SupportMcDatabaseProducts = (bool?)root.Element("SupportMcDatabaseProducts") ?? false,
-                QpdDBFilename = (string)root.Element("QpdDBFilename"),
+                QpdDBFilename = Path.Combine(Path.GetDirectoryName(fileName), (string)root.Element("QpdDBFilename")),
                 QPDExcludeApplicationValue = (string)root.Element("QPDExcludeApplicationValue") ?? string.Empty,
                 mSupportedProducts = root.Elements("SupportedProduct")
                     .Select(product => Tuple.Create((string)product.Attribute("Manufacturer"), (string)product.Attribute("Class")))
