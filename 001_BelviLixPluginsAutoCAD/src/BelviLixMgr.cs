@@ -5,10 +5,9 @@ using BelviLix.Plugins.AutoCAD.Utils;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
 using BelviLix.Plugins.MagiCOM;
-using BelviLix.Plugins.Models.AEC;
 using BelviLix.Plugins.Models.Device;
 using BelviLix.Plugins.Models.Ventilation;
-using MagiDefines;
+using static BelviLix.Plugins.MagiDefines;
 using System;
 using System.Collections.Generic;
 using System.Collections;
@@ -17,7 +16,6 @@ using Autodesk.AutoCAD.EditorInput;
 using Autodesk.Windows;
 using System.Windows;
 using System.Windows.Interop;
-using BelviLix.Plugins.AutoCAD.Device.VentilationDevices;
 using System.Windows.Media.Media3D;
 
 namespace BelviLix.Plugins.AutoCAD
@@ -31,8 +29,8 @@ namespace BelviLix.Plugins.AutoCAD
       while (selectedAhu == null)
       {
         SelectObjectsRetVal retVal = SelectObjectsRetVal.OK;
-        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(customerData.ApplicationName + ": " + prompt, out retVal, true);
-        if (retVal == SelectObjectsRetVal.Cancel)
+        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(customerData.ApplicationName + ": " + prompt, ref retVal, true);
+        if (retVal == SelectObjectsRetVal.Cancelled)
           break;
         if (retVal == SelectObjectsRetVal.OK && acadHandlesList.Count >= 0)
         {
@@ -120,8 +118,8 @@ namespace BelviLix.Plugins.AutoCAD
       while (true)
       {
         SelectObjectsRetVal retVal = SelectObjectsRetVal.OK;
-        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(customerData.ApplicationName + " " + prompt, out retVal, true);
-        if (retVal == SelectObjectsRetVal.Cancel || retVal == SelectObjectsRetVal.None && airSides.SupplyAirSide.SystemFound(EWA_SystemType.ST_Vent_Supply) && airSides.ExtractAirSide.SystemFound(EWA_SystemType.ST_Vent_Extract))
+        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(customerData.ApplicationName + " " + prompt, ref retVal, true);
+        if (retVal == SelectObjectsRetVal.Cancelled || retVal == SelectObjectsRetVal.None && airSides.SupplyAirSide.SystemFound(EWA_SystemType.ST_Vent_Supply) && airSides.ExtractAirSide.SystemFound(EWA_SystemType.ST_Vent_Extract))
           break;
         if (retVal == SelectObjectsRetVal.OK && acadHandlesList.Count >= 0)
           GetDataFromACADObjects(acadHandlesList, ref airSides);
@@ -136,8 +134,8 @@ namespace BelviLix.Plugins.AutoCAD
       while (true)
       {
         SelectObjectsRetVal retVal = SelectObjectsRetVal.OK;
-        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(prompt, out retVal, true);
-        if (retVal == SelectObjectsRetVal.Cancel || retVal == SelectObjectsRetVal.None && airSides.SupplyAirSide.SystemFound(EWA_SystemType.ST_Vent_Supply) && airSides.ExtractAirSide.SystemFound(EWA_SystemType.ST_Vent_Extract))
+        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(prompt, ref retVal, true);
+        if (retVal == SelectObjectsRetVal.Cancelled || retVal == SelectObjectsRetVal.None && airSides.SupplyAirSide.SystemFound(EWA_SystemType.ST_Vent_Supply) && airSides.ExtractAirSide.SystemFound(EWA_SystemType.ST_Vent_Extract))
           break;
         if (retVal == SelectObjectsRetVal.OK && acadHandlesList.Count >= 0)
           GetDataFromACADObjectsIncludeBends(acadHandlesList, ref airSides);
@@ -244,8 +242,8 @@ namespace BelviLix.Plugins.AutoCAD
       while (!straightOrBendFound)
       {
         SelectObjectsRetVal retVal = SelectObjectsRetVal.OK;
-        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(customerData.ApplicationName + " " + prompt, out retVal, true);
-        if (retVal == SelectObjectsRetVal.Cancel || retVal == SelectObjectsRetVal.None && straightOrBendFound)
+        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(customerData.ApplicationName + " " + prompt, ref retVal, true);
+        if (retVal == SelectObjectsRetVal.Cancelled || retVal == SelectObjectsRetVal.None && straightOrBendFound)
           break;
         if (retVal == SelectObjectsRetVal.OK && acadHandlesList.Count >= 0)
           GetDataFromACADObjects(ref straightOrBendFound, ref shape, ref width, ref height, ref diameter, ref airFlow_ls, ref sounds_dB, acadHandlesList);
@@ -275,8 +273,8 @@ namespace BelviLix.Plugins.AutoCAD
       while (!straightOrBendFound)
       {
         SelectObjectsRetVal retVal = SelectObjectsRetVal.OK;
-        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(applicationName + " " + prompt, out retVal, true);
-        if (retVal == SelectObjectsRetVal.Cancel || retVal == SelectObjectsRetVal.None)
+        AcadHandlesList acadHandlesList = ACADUtils.SelectObjects(applicationName + " " + prompt, ref retVal, true);
+        if (retVal == SelectObjectsRetVal.Cancelled || retVal == SelectObjectsRetVal.None)
           break;
         if (retVal == SelectObjectsRetVal.OK && acadHandlesList.Count >= 0)
           GetDataFromACADObjects(ref straightOrBendFound, ref shape, ref width, ref height, ref diameter, ref airFlow_ls, ref sounds_dB, acadHandlesList);

@@ -97,6 +97,58 @@ namespace Autodesk.AutoCAD.Runtime
     {
         public static DynamicLinker DynamicLinker { get; } = new DynamicLinker();
     }
+
+    /// <summary>
+    /// What AutoCAD calls when it loads and unloads a plug-in assembly.
+    /// </summary>
+    public interface IExtensionApplication
+    {
+        void Initialize();
+
+        void Terminate();
+    }
+
+    /// <summary>
+    /// Names the plug-in assembly's IExtensionApplication.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly)]
+    public sealed class ExtensionApplicationAttribute : Attribute
+    {
+        public ExtensionApplicationAttribute(Type type)
+        {
+            Type = type;
+        }
+
+        public Type Type { get; }
+    }
+
+    /// <summary>
+    /// Names a class of the plug-in assembly that holds commands.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class CommandClassAttribute : Attribute
+    {
+        public CommandClassAttribute(Type type)
+        {
+            Type = type;
+        }
+
+        public Type Type { get; }
+    }
+
+    /// <summary>
+    /// Makes a method an AutoCAD command of the given name.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class CommandMethodAttribute : Attribute
+    {
+        public CommandMethodAttribute(string globalName)
+        {
+            GlobalName = globalName;
+        }
+
+        public string GlobalName { get; }
+    }
 }
 
 namespace Autodesk.Windows

@@ -14,12 +14,12 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using Autodesk.AutoCAD.ApplicationServices;
 using Core = Autodesk.AutoCAD.ApplicationServices.Core;
-using Application = Autodesk.AutoCAD.ApplicationServices.Application;
 using Document = Autodesk.AutoCAD.ApplicationServices.Document;
 using DocumentLockMode = Autodesk.AutoCAD.ApplicationServices.DocumentLockMode;
 
 namespace BelviLix.Plugins.AutoCAD.AHU
 {
+    using Application = Autodesk.AutoCAD.ApplicationServices.Application;
     /// <summary>
     /// BaseBelviLixAhu
     /// </summary>
@@ -405,10 +405,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                             multipleConnectionOrCircuitConnections.Add(connection);
 
                             // Create new connection object for each connection per app type #Fan or #N-branch or #heatingdevice
-                            string connectionHandle = magiComUtils.CreateConnectionStub(productType: productType, objHandle: Handle, systemId: int.Parse(connection.SystemID),
-                                                                                        subcode: -1, idcode: String.Empty, Lv: 0, Dp: 0, Ei: 0, Eo: 0, Tc: 0,
-                                                                                        soundGen: connection.SoundGeneration_dB, soundAtt: connection.SoundAttenuation_dB,
-                                                                                        connections: TypeConversion.ConvertCollectionToCollectionOf<BelviLixAhuConnection, IBelviLixConnectionStub>(multipleConnectionOrCircuitConnections));
+                            string connectionHandle = magiComUtils.CreateConnectionStub(productType, Handle, int.Parse(connection.SystemID),
+                                                                                        -1, String.Empty, 0, 0, 0, 0, 0,
+                                                                                        connection.SoundGeneration_dB, connection.SoundAttenuation_dB,
+                                                                                        TypeConversion.ConvertCollectionToCollectionOf<BelviLixAhuConnection, IBelviLixConnectionStub>(multipleConnectionOrCircuitConnections));
 
                             connectionStubCreatedStatus.Add(connectionHandle);
                             connection.Handle = connectionHandle;
@@ -433,10 +433,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                             multipleConnectionOrCircuitConnections.Add(connection);
                         }
 
-                        string connectionHandle = magiComUtils.CreateConnectionStub(productType: productType, objHandle: Handle, systemId: int.Parse(multipleConnectionOrCircuitConnections[0].SystemID),
-                                                      subcode: -1, idcode: String.Empty, Lv: 0, Dp: multipleConnectionOrCircuitConnections[0].Dp_Pa, Ei: 0, Eo: 0, Tc: 0,
-                                                      soundGen: multipleConnectionOrCircuitConnections[0].SoundGeneration_dB, soundAtt: multipleConnectionOrCircuitConnections[0].SoundAttenuation_dB,
-                                                      connections: TypeConversion.ConvertCollectionToCollectionOf<BelviLixAhuConnection, IBelviLixConnectionStub>(multipleConnectionOrCircuitConnections));
+                        string connectionHandle = magiComUtils.CreateConnectionStub(productType, Handle, int.Parse(multipleConnectionOrCircuitConnections[0].SystemID),
+                                                      -1, String.Empty, 0, multipleConnectionOrCircuitConnections[0].Dp_Pa, 0, 0, 0,
+                                                      multipleConnectionOrCircuitConnections[0].SoundGeneration_dB, multipleConnectionOrCircuitConnections[0].SoundAttenuation_dB,
+                                                      TypeConversion.ConvertCollectionToCollectionOf<BelviLixAhuConnection, IBelviLixConnectionStub>(multipleConnectionOrCircuitConnections));
 
 
                         //set air flow limits for n-branch points
@@ -467,19 +467,19 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                         }
 
                         string connectionHandle = magiComUtils.CreateConnectionStub(
-                            productType: productType, 
-                            objHandle: Handle, 
-                            systemId: int.Parse(firstConnection.SystemID), 
-                            subcode: -1, 
-                            idcode: String.Empty, 
-                            Lv: firstConnection.Qv_ls, 
-                            Dp: firstConnection.Dp_Pa, 
-                            Ei: 0, 
-                            Eo: 0, 
-                            Tc: 0,
-                            soundGen: firstConnection.SoundGeneration_dB,
-                            soundAtt: firstConnection.SoundAttenuation_dB,
-                            connections: TypeConversion.ConvertCollectionToCollectionOf<BelviLixAhuConnection, IBelviLixConnectionStub>(multipleConnectionOrCircuitConnections));
+                            productType, 
+                            Handle, 
+                            int.Parse(firstConnection.SystemID), 
+                            -1, 
+                            String.Empty, 
+                            firstConnection.Qv_ls, 
+                            firstConnection.Dp_Pa, 
+                            0, 
+                            0, 
+                            0,
+                            firstConnection.SoundGeneration_dB,
+                            firstConnection.SoundAttenuation_dB,
+                            TypeConversion.ConvertCollectionToCollectionOf<BelviLixAhuConnection, IBelviLixConnectionStub>(multipleConnectionOrCircuitConnections));
 
                         connectionStubCreatedStatus.Add(connectionHandle);
 
@@ -554,7 +554,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
             Position = magiComUtils.GetPartAttribute<Point3D>(Handle, "/part/position/wcs");
 
-            if (JigglerUtils.Jigg(objects, Position) != JigglerUtils.JigglingResult.Ok)
+            if (JigglerUtils.Jigg(objects, Position) != JigglerUtils.JigglingResult.JigglingResultOk)
             {
                 magiComUtils.ErasePart(objects);
                 Handle = string.Empty;   // set handle empty even if deleted from the drawing
@@ -696,7 +696,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
             XDataUtils.SetXrecord(Handle, CustomerData.XRecordApplicationName, CustomerData.XRecordVariableName, jsonData);
 
-            if (JigglerUtils.Jigg(new AcadHandlesList(Handle), new Point3D(0, 0, 0)) != JigglerUtils.JigglingResult.Ok) { return false; }
+            if (JigglerUtils.Jigg(new AcadHandlesList(Handle), new Point3D(0, 0, 0)) != JigglerUtils.JigglingResult.JigglingResultOk) { return false; }
             return true;
 
         }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using BelviLix.Plugins.AutoCAD.Utils;
 using System.Windows.Media.Media3D;
 using System.Runtime.Serialization;
-using BelviLix.Plugins.ValneRa;
+using BelviLix.Plugins.MagiCOM;
 using System;
 using System.Windows;
 
@@ -30,14 +30,14 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                 return false;
             }
 
-            if (ValneRaUtils.GetValneRaUtilsInstance().IsBelviLixLoaded(20130400))
+            if (MagiComUtils.GetMagiComUtilsInstance().IsBelviLixLoaded(20130400))
             {
                 if (CreateCustomObjectWithConnections(true))
                 {
                     this.SaveAhu();
                     if (ParentHandle != null)
                     {
-                        ValneRaUtils.GetValneRaUtilsInstance().SetPartAttribute<string>(
+                        MagiComUtils.GetMagiComUtilsInstance().SetPartAttribute<string>(
                             this.Handle, ParentAhuAttributeName, ParentHandle
                             );
                     }
@@ -54,7 +54,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                         if (!insertedToDuct)
                         {
                             Point3D originalPosition = new Point3D(this.Position.X, this.Position.Y, originalComponentZ);
-                            ValneRaUtils.GetValneRaUtilsInstance().MovePart(
+                            MagiComUtils.GetMagiComUtilsInstance().MovePart(
                                 new AcadHandlesList(this.Handle), 
                                 Position, this.Direction, this.Normal,
                                 originalPosition, this.Direction, this.Normal
@@ -91,7 +91,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         public bool InsertAsDuctComponent(out bool insertedToDuct)
         {
             insertedToDuct = false;
-            ValneRaUtils valneRaUtils = ValneRaUtils.GetValneRaUtilsInstance();
+            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
             Point3D point = valneRaUtils.GetPartAttribute<Point3D>(Handle, "/part/position/wcs");
             Vector3D dir = valneRaUtils.GetPartAttribute<Vector3D>(Handle, "/part/direction/wcs");
             Vector3D normal = valneRaUtils.GetPartAttribute<Vector3D>(Handle, "/part/normal/wcs");
@@ -150,7 +150,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             return true;
         }
 
-        private string FindCloserDuct(ValneRaUtils valneRaUtils, Point3D point, string duct1, string duct2)
+        private string FindCloserDuct(MagiComUtils valneRaUtils, Point3D point, string duct1, string duct2)
         {
             Point3D rp1p1 = valneRaUtils.GetPartAttribute<Point3D>(duct1, "/part/connection[0]/position/wcs");
             Point3D rp1p2 = valneRaUtils.GetPartAttribute<Point3D>(duct1, "/part/connection[1]/position/wcs");
@@ -233,7 +233,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             pos2 = ACADUtils.MovePointByVector(pos2, widthVec);
         }
 
-        private void CreateDuct(ValneRaUtils valneRaUtils, 
+        private void CreateDuct(MagiComUtils valneRaUtils, 
                                 BelviLixAhuConnection connection, 
                                 string connHandle, 
                                 Point3D connPoint, 
@@ -280,7 +280,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                                              Point3D connectionPoint2Duct, 
                                              bool movePart = true)
         {
-            ValneRaUtils valneRaUtils = ValneRaUtils.GetValneRaUtilsInstance();
+            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
             Point3D partPos = valneRaUtils.GetPartAttribute<Point3D>(this.Handle, "/part/position/wcs");
             Point3D ductPos = valneRaUtils.GetPartAttribute<Point3D>(ductHandle, "/part/position/wcs");
             Vector3D ductDir = valneRaUtils.GetPartAttribute<Vector3D>(ductHandle, "/part/direction/wcs");
@@ -320,7 +320,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             ref string ductHandle, 
             ref bool retry)
         {
-            ValneRaUtils valneRaUtils = ValneRaUtils.GetValneRaUtilsInstance();
+            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
 
             if (ductHandle == string.Empty)
             {
@@ -362,7 +362,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         }
 
         private bool ValidateComponentPosition(Point3D partPos, string ductHandle,
-            ValneRaUtils valneRaUtils, Point3D searchAreaPos1, Point3D searchAreaPos2, ref bool retry)
+            MagiComUtils valneRaUtils, Point3D searchAreaPos1, Point3D searchAreaPos2, ref bool retry)
         {
             Point3D ductPoint1 = valneRaUtils.GetPartAttribute<Point3D>(ductHandle, "/part/startpoint/wcs");
             Point3D ductPoint2 = valneRaUtils.GetPartAttribute<Point3D>(ductHandle, "/part/endpoint/wcs");
@@ -420,7 +420,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
         private void EraseDuctBetweenJointParts(string jointPartHandle, string jointPartHandle2)
         {
-            ValneRaUtils valneRaUtils = ValneRaUtils.GetValneRaUtilsInstance();
+            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
             string d1, d2, d3, d4;
             valneRaUtils.GetTwoConnectedParts(jointPartHandle, out d1, out d2);
             valneRaUtils.GetTwoConnectedParts(jointPartHandle2, out d3, out d4);
@@ -442,13 +442,13 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             AcadHandlesList handlesList = new AcadHandlesList();
             handlesList.Add(jointPartHandle);
             handlesList.Add(jointPartHandle2);
-            ValneRaUtils.GetValneRaUtilsInstance().ErasePart(handlesList);
+            MagiComUtils.GetMagiComUtilsInstance().ErasePart(handlesList);
         }
 
         private string FindDuctToConnect(Point3D pos1, Point3D pos2)
         {
             string foundDucts = string.Empty;
-            foundDucts = ValneRaUtils.GetValneRaUtilsInstance().SelectPart(
+            foundDucts = MagiComUtils.GetMagiComUtilsInstance().SelectPart(
                 pos1.X, pos1.Y, pos1.Z,
                 pos2.X, pos2.Y, pos2.Z, "");
 
@@ -461,7 +461,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             {
                  if (handle != string.Empty)
                 {
-                    string ductType = ValneRaUtils.GetValneRaUtilsInstance().GetPartAttribute<string>(handle, "/part/type/name");
+                    string ductType = MagiComUtils.GetMagiComUtilsInstance().GetPartAttribute<string>(handle, "/part/type/name");
                     if (ductType.Equals("Duct", StringComparison.CurrentCultureIgnoreCase))
                     {
                         return handle;

@@ -1,5 +1,5 @@
 using BelviLix.Plugins.AutoCAD.Utils;
-using BelviLix.Plugins.ValneRa;
+using BelviLix.Plugins.MagiCOM;
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
@@ -17,7 +17,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             {
                 return;
             }
-            ValneRaUtils valneRaUtils = ValneRaUtils.GetValneRaUtilsInstance();
+            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
             SystemID = valneRaUtils.GetPartAttribute<String>(Handle, "/part/system/id");
             Name = String.Format("{0} \"{1}\"", valneRaUtils.GetPartAttribute<String>(Handle, "/part/system/UserCode"),
                 valneRaUtils.GetPartAttribute<String>(Handle, "/part/system/Name"));
@@ -26,7 +26,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             double airFlow = 0;
             if (valneRaUtils.IsPartOfType(Handle, "EWAPART_UNTYPEDFITTING"))
             {
-                string[] parts = valneRaUtils.GetAllConnectedParts(Handle, true);
+                AcadHandlesList parts = valneRaUtils.GetAllConnectedParts(Handle, true);
                 foreach (string part in parts)
                 {
                     if (AcadHandlesList.IsRealAcadHandle(part))
@@ -64,7 +64,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         public void WriteConnectionStubDuctData()
         {
             string definition = TypeConversion.GetSpaceDelimeteredString<double>(SoundGeneration_dB);
-            ValneRaUtils.GetValneRaUtilsInstance().SetPartAttribute<string>(Handle, "/part/sound/generation/db", definition);
+            MagiComUtils.GetMagiComUtilsInstance().SetPartAttribute<string>(Handle, "/part/sound/generation/db", definition);
             if (SystemType != "outdoor" && SystemType != "exhaust")
             {
                 SetAirFlowLimits();
@@ -81,7 +81,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                 {
                     double min = this.Properties.GetPropertyValue<double>(minLimit);
                     double max = this.Properties.GetPropertyValue<double>(maxLimit);
-                    ValneRaUtils.GetValneRaUtilsInstance().SetAirFlowLimits(this.Handle, min, max, Qv_LimitErrorMsg);
+                    MagiComUtils.GetMagiComUtilsInstance().SetAirFlowLimits(this.Handle, min, max, Qv_LimitErrorMsg);
                 }
                 catch (Exception)
                 {
@@ -92,7 +92,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             {
                 try
                 {
-                    ValneRaUtils.GetValneRaUtilsInstance().SetAirFlowLimits(this.Handle, Qv_MinLimit_ls, Qv_MaxLimit_ls, Qv_LimitErrorMsg);
+                    MagiComUtils.GetMagiComUtilsInstance().SetAirFlowLimits(this.Handle, Qv_MinLimit_ls, Qv_MaxLimit_ls, Qv_LimitErrorMsg);
                 }
                 catch (Exception)
                 {
@@ -103,8 +103,8 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
         public void WriteConnectionStubPipeData()
         {
-            ValneRaUtils.GetValneRaUtilsInstance().SetPartAttribute<double>(this.Handle, "/part/dp_set/pa", this.Dp_Pa);
-            ValneRaUtils.GetValneRaUtilsInstance().SetPartAttribute<double>(this.Handle, "/part/qv_set/ls", this.Qv_ls);
+            MagiComUtils.GetMagiComUtilsInstance().SetPartAttribute<double>(this.Handle, "/part/dp_set/pa", this.Dp_Pa);
+            MagiComUtils.GetMagiComUtilsInstance().SetPartAttribute<double>(this.Handle, "/part/qv_set/ls", this.Qv_ls);
         }
 
         public BelviLixAhuConnection() : base()

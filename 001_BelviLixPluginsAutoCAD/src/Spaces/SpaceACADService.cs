@@ -16,6 +16,7 @@ using BelviLix.Plugins.Models.Spaces;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.MagiCOM;
 using BelviLix.Plugins.QPD;
+using BelviLix.Plugins.Utils;
 using System.Windows.Media.Media3D;
 using BelviLix.Plugins.AutoCAD.Ventilation;
 using BelviLix.Plugins.AutoCAD.Properties;
@@ -425,7 +426,7 @@ namespace BelviLix.Plugins.AutoCAD.Spaces
                         var xRecord = XDataUtils.GetXrecord(handle, customerData.XRecordApplicationName, customerData.XRecordVariableName);
                         if (!string.IsNullOrEmpty(xRecord))
                         {
-                            var airDevice = BelviLix.Plugins.Utils.DeserializeToProduct(xRecord);
+                            var airDevice = xRecord.DeserializeToProduct();
 
                             project.AirDevices.Add(airDevice);
                             var variant = ventilationService.GetActiveVariant(ref airDevice, handle);

@@ -1,6 +1,6 @@
 using BelviLix.Plugins.AutoCAD.Utils;
 using BelviLix.Plugins.Models;
-using BelviLix.Plugins.Models.CustomerData;
+using static BelviLix.Plugins.Models.CustomerData;
 using BelviLix.Plugins.Models.Ventilation;
 using BelviLix.Plugins.MagiCOM;
 using BelviLix.Plugins.QPD;

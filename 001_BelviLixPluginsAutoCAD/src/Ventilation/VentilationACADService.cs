@@ -251,7 +251,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 {
                     SelectObjectsRetVal returnValue = new SelectObjectsRetVal();
                     AcadHandlesList selectedHandles = ACADUtils.SelectObjects("Select product:", ref returnValue, true);
-                    if (returnValue != SelectObjectsRetVal.Success || selectedHandles.Count == 0)
+                    if (returnValue != SelectObjectsRetVal.OK || selectedHandles.Count == 0)
                     {
                         return null;
                     }
@@ -650,12 +650,12 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
 
                         if (partSystem.SystemTypeID == MagiDefines.EWA_SystemType.SYST_JDShj)
                         {
-                            if (partSystem.PipeSystemType == PipeSystemType.Heating)
+                            if (partSystem.PipeSystemType == PipeSystemType.PipeSystemType_Heating)
                             {
                                 beamVariant.HeatingPower = this.magiCom.GetPartAttribute<double>(screenPartHandle, "/part/p_heating/w");
                             }
 
-                            if (partSystem.PipeSystemType == PipeSystemType.Cooling)
+                            if (partSystem.PipeSystemType == PipeSystemType.PipeSystemType_Cooling)
                             {
                                 beamVariant.CoolingPower = this.magiCom.GetPartAttribute<double>(screenPartHandle, "/part/p_heating/w");
                             }
@@ -809,7 +809,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 int shapeID = 0;
                 double height = 0;
                 double width = 0;
-                if (this.qpdManager.GetConnectionInfoFromAirDeviceDimData(ref shapeID, ref height, ref width))
+                if (this.qpdManager.GetConnectionInfoFromAirDeviceDimData(ref shapeID, ref width, ref height))
                 {
                     foreach (var stub in combinationStubs)
                     {
@@ -820,9 +820,9 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
 
                         stub.Direction = ACADUtils.TransformByUCS(stub.Direction);
                         stub.Normal = ACADUtils.TransformByUCS(stub.Normal);
-                        if (width == 0)
+                        if (height == 0)
                         {
-                            stub.Diameter = height;
+                            stub.Diameter = width;
                         }
                     }
 
@@ -900,7 +900,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 this.qpdManager.CopyAirDeviceRecords(ref airDevice);
             }
 
-            this.qpdManager.CloseDB();
+            this.qpdManager.CloseDatabase();
         }
 
         private void DeleteTempDatabase(AirDevice airDevice)

@@ -1,0 +1,232 @@
+/*
+ * The plug-in's start: AutoCAD creates this class when it loads the assembly, and runs its commands.
+ * Initialize sets up the ventilation application with its services and the ribbon; each command
+ * hands its job to the ventilation application or to BelviLixMgr and the AHU classes.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Runtime;
+using BelviLix.Plugins.Application.Ventilation;
+using BelviLix.Plugins.AutoCAD.AHU;
+using BelviLix.Plugins.AutoCAD.UI.ViewModels;
+using BelviLix.Plugins.AutoCAD.UI.Views;
+using BelviLix.Plugins.AutoCAD.Utils;
+using BelviLix.Plugins.AutoCAD.Ventilation;
+using BelviLix.Plugins.Models;
+using BelviLix.Plugins.Models.AHU;
+using BelviLix.Plugins.Models.Device;
+using BelviLix.Plugins.Models.Spaces;
+
+[assembly: ExtensionApplication(typeof(BelviLix.Plugins.AutoCAD.UI.PluginApplication))]
+[assembly: CommandClass(typeof(BelviLix.Plugins.AutoCAD.UI.PluginApplication))]
+
+namespace BelviLix.Plugins.AutoCAD.UI
+{
+    using Application = Autodesk.AutoCAD.ApplicationServices.Core.Application;
+
+    /// <summary>
+    /// The plug-in's entry: creates the application and runs one command per job.
+    /// </summary>
+    public class PluginApplication : IExtensionApplication
+    {
+        private static VentilationACADApplication ventilationApplication;
+
+        private static string PluginFolder => Path.GetDirectoryName(typeof(PluginApplication).Assembly.Location);
+
+        private static Version PluginVersion => typeof(PluginApplication).Assembly.GetName().Version;
+
+        private static CustomerData CustomerData => CustomerData.CustomerSpecificData;
+
+        /// <summary>
+        /// Creates the ventilation application with its connection module, and the ribbon panel.
+        /// </summary>
+        public void Initialize()
+        {
+            ventilationApplication = new VentilationACADApplication(CustomerData.ApplicationName, Path.Combine(PluginFolder, "BelviLix.log4net.config"));
+            ((VentilationACADService)ventilationApplication.VentilationService).ConnectionModule = new VentilationConnectionModule(Path.Combine(PluginFolder, "ProductCloud.txt"));
+            ventilationApplication.CreateRibbonPanel(new List<RibbonCommandData>
+            {
+                Button("BLXINSERT", "Insert product", "Inserts the product of a product file."),
+                Button("BLXEDITROOM", "Edit room", "Edits the products of a room picked as a rectangle."),
+                Button("BLXEDITROOMPOLYGON", "Edit polygon room", "Edits the products of a room picked as a polygon."),
+                Button("BLXVIEWROOM", "View room", "Shows the products of a room."),
+                Button("BLXVIEWROOMAIR", "Room air distribution", "Shows the air distribution of a room."),
+                Button("BLXVIEWROOMSOUND", "Room sound", "Shows the sound of a room."),
+                Button("BLXVIEWPRODUCT", "View product", "Shows a product of the drawing."),
+                Button("BLXAHUINSTALL", "Install AHU", "Installs a unit or component from the configurator's file."),
+                Button("BLXAHUEDIT", "Edit AHU", "Updates a unit of the drawing from the configurator's file."),
+                Button("BLXAHUMOVE", "Move AHU", "Moves a unit."),
+                Button("BLXAHUREMOVE", "Remove AHU", "Removes a unit."),
+                Button("BLXAHUAIRFLOWS", "AHU air flows", "Takes air flows and pressure drops from the ducts into a unit."),
+                Button("BLXAHUAIRFLOWSBENDS", "AHU air flows with bends", "Takes air flows and pressure drops from the ducts and bends into a unit."),
+                Button("BLXDUCTDATA", "Duct data", "Takes the data of a duct or bend into a device."),
+            });
+        }
+
+        public void Terminate()
+        {
+        }
+
+        [CommandMethod("BLXINSERT")]
+        public static void Insert() => ventilationApplication.CommandInsert(PluginVersion);
+
+        [CommandMethod("BLXEDITROOM")]
+        public static void EditRoom() => ventilationApplication.EditRoom(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT);
+
+        [CommandMethod("BLXEDITROOMPOLYGON")]
+        public static void EditPolygonRoom() => ventilationApplication.EditRoom(PluginVersion, RoomSelectionType.POLYGONSELECT);
+
+        [CommandMethod("BLXVIEWROOM")]
+        public static void ViewRoom() => ventilationApplication.ViewRoom(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, null, 0);
+
+        [CommandMethod("BLXVIEWROOMAIR")]
+        public static void ViewRoomAirDistribution() => ventilationApplication.ViewRoomAirDistribution(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, null, 0);
+
+        [CommandMethod("BLXVIEWROOMSOUND")]
+        public static void ViewRoomSound() => ventilationApplication.ViewRoomSound(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, null, 0);
+
+        [CommandMethod("BLXVIEWPRODUCT")]
+        public static void ViewProduct() => ventilationApplication.ViewProduct(PluginVersion, null);
+
+        /// <summary>
+        /// Installs the unit or component of the file the AHU configurator wrote.
+        /// </summary>
+        [CommandMethod("BLXAHUINSTALL")]
+        public static void InstallAhu() => Run(() =>
+        {
+            BaseBelviLixAhu ahu = ReadConfiguratorAhu();
+            if (ahu != null && ShowInstaller(ahu, InstallViewMode.Install))
+            {
+                ahu.Install();
+            }
+        });
+
+        /// <summary>
+        /// Updates a unit of the drawing from the file the AHU configurator wrote: in place for the same product,
+        /// else by replacing it; a related unit is linked to the result.
+        /// </summary>
+        [CommandMethod("BLXAHUEDIT")]
+        public static void EditAhu() => Run(() =>
+        {
+            List<BaseBelviLixAhu> selected = BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to edit", false, CustomerData);
+            BaseBelviLixAhu ahu = selected.LastOrDefault();
+            BaseBelviLixAhu newAhu = ahu == null ? null : ReadConfiguratorAhu();
+            if (newAhu == null || !ShowInstaller(newAhu, InstallViewMode.Update))
+            {
+                return;
+            }
+
+            if (newAhu.ProductCode == ahu.ProductCode)
+            {
+                ahu.UpdateData(newAhu);
+            }
+            else if (ahu.Replace(newAhu))
+            {
+                ahu = newAhu;
+            }
+
+            if (selected.Count > 1)
+            {
+                ahu.SetRelatedAhuId(selected[0]);
+                selected[0].SetRelatedAhuId(ahu);
+            }
+        });
+
+        [CommandMethod("BLXAHUMOVE")]
+        public static void MoveAhu() => Run(() => BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to move", false, CustomerData).LastOrDefault()?.Move());
+
+        [CommandMethod("BLXAHUREMOVE")]
+        public static void RemoveAhu() => Run(() => BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to remove", false, CustomerData).LastOrDefault()?.Remove());
+
+        [CommandMethod("BLXAHUAIRFLOWS")]
+        public static void GetAhuAirFlows() => Run(() =>
+        {
+            BaseBelviLixAhu ahu = BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit", true, CustomerData).LastOrDefault();
+            if (ahu != null && BelviLixMgr.GetAirFlowsAndPressureDrops("Select the ducts", ahu, CustomerData, false))
+            {
+                ahu.SaveAhu();
+            }
+        });
+
+        [CommandMethod("BLXAHUAIRFLOWSBENDS")]
+        public static void GetAhuAirFlowsIncludeBends() => Run(() =>
+        {
+            BaseBelviLixAhu ahu = BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit", true, CustomerData).LastOrDefault();
+            if (ahu != null)
+            {
+                BelviLixMgr.GetAirFlowsAndPressuresFromDuctsIncludeBends("Select the ducts and bends", ahu, CustomerData, false);
+                ahu.SaveAhu();
+            }
+        });
+
+        /// <summary>
+        /// Takes the data of the duct or bend the user selects into a device, and lists it on the command line.
+        /// </summary>
+        [CommandMethod("BLXDUCTDATA")]
+        public static void GetDuctData() => Run(() =>
+        {
+            PluginDevice device = new PluginDevice();
+            BelviLixMgr.GetDataFromDuctOrBend("Select a duct or bend", device, CustomerData, false);
+            foreach (KeyValuePair<string, string> property in device.Properties)
+            {
+                Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage($"\n{property.Key}: {property.Value}");
+            }
+        });
+
+        private static RibbonCommandData Button(string command, string text, string tooltip)
+        {
+            return new RibbonCommandData(command, text, tooltip, tooltip, null, null, null);
+        }
+
+        private static void Run(Action job)
+        {
+            try
+            {
+                job();
+            }
+            catch (System.Exception e)
+            {
+                ErrorHandler.ShowErrorMessage(e, CustomerData.GetApplicationNameVersion());
+            }
+        }
+
+        /// <summary>
+        /// Reads the unit or component of the file the user names.
+        /// </summary>
+        /// <returns>The unit, or null if the user named no file.</returns>
+        private static BaseBelviLixAhu ReadConfiguratorAhu()
+        {
+            PromptResult result = Application.DocumentManager.MdiActiveDocument.Editor.GetString(new PromptStringOptions("\nAHU configurator file: ") { AllowSpaces = true });
+            if (result.Status != PromptStatus.OK)
+            {
+                return null;
+            }
+
+            string data = File.ReadAllText(result.StringResult.Trim('"'));
+            BaseBelviLixAhu ahu = JSonSerializeUtils.DeserializeObject<BelviLixAhu>(data);
+            return ahu.IsComponent ? JSonSerializeUtils.DeserializeObject<BelviLixAhuComponent>(data) : ahu;
+        }
+
+        /// <summary>
+        /// Shows the installer window for the unit.
+        /// </summary>
+        /// <returns>True if the user accepted.</returns>
+        private static bool ShowInstaller(BaseBelviLixAhu ahu, InstallViewMode mode)
+        {
+            AhuProject project = new AhuProject();
+            project.Ahus.Add(ahu);
+            AutoCADInstallViewModel viewModel = new AutoCADInstallViewModel(CustomerData, BelviLixMgr.GetBelviLixSystems(), project, mode);
+            try
+            {
+                return new AutoCADInstallView(viewModel).ShowDialog() == true;
+            }
+            finally
+            {
+                viewModel.Dispose();
+            }
+        }
+    }
+}
