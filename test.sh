@@ -5,7 +5,7 @@ cd "$(dirname "$0")"
 dotnet build BelviLix.sln -c Release -nologo -v quiet
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 set +e
-xvfb-run -a mono "$runner" tests/BelviLix.Plugins.Tests/bin/Release/net48/BelviLix.Plugins.Tests.dll -nocolor > test-output.txt 2>&1
+xvfb-run -a mono "$runner" tests/BelviLix.Plugins.Tests/bin/Release/net48/BelviLix.Plugins.Tests.dll -nocolor -noshadow > test-output.txt 2>&1
 status=$?
 set -e
 cat test-output.txt
