@@ -33,7 +33,9 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             if (ppr.Status != PromptStatus.OK)
                 return null;
 
-            Point3d startPoint = ppr.Value;
+            // The first pick is in UCS and is moved into world coordinates once; every later start
+            // is the last line's end, which the jig already gives in world coordinates.
+            Point3d startPoint = ppr.Value.TransformBy( editor.CurrentUserCoordinateSystem );
             // previousPoint is never updated, so it always holds the first click and serves both
             // as the closing test and as the end of the closing line.
             Point3d previousPoint = startPoint;
@@ -41,7 +43,6 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             while(flag)
             {
                 Line line = new Line( startPoint, startPoint );
-                line.TransformBy( Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem );
                 LineJigger jig = new LineJigger( line );
                 PromptResult pr = editor.Drag( jig );
                 if( pr.Status == PromptStatus.OK )

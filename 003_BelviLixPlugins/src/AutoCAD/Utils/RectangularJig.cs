@@ -45,7 +45,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             options.BasePoint = this.basePoint.TransformBy(this.UCS);
             options.UseBasePoint = true;
             PromptPointResult result = prompts.AcquirePoint(options);
-            if (result.Status == PromptStatus.Cancel)
+            if (result.Status != PromptStatus.OK)
             {
                 return SamplerStatus.Cancel;
             }
