@@ -50,6 +50,7 @@ namespace BelviLix.Plugins.AutoCAD.UI
             ventilationApplication.CreateRibbonPanel(new List<RibbonCommandData>
             {
                 Button("BLXINSERT", "Insert product", "Inserts the product of a product file."),
+                Button("BLXINSERTVIEW", "Insert product with view", "Inserts the product of a product file through the insert view."),
                 Button("BLXEDITROOM", "Edit room", "Edits the products of a room picked as a rectangle."),
                 Button("BLXEDITROOMPOLYGON", "Edit polygon room", "Edits the products of a room picked as a polygon."),
                 Button("BLXVIEWROOM", "View room", "Shows the products of a room."),
@@ -72,6 +73,9 @@ namespace BelviLix.Plugins.AutoCAD.UI
 
         [CommandMethod("BLXINSERT")]
         public static void Insert() => ventilationApplication.CommandInsert(PluginVersion);
+
+        [CommandMethod("BLXINSERTVIEW")]
+        public static void InsertWithView() => ventilationApplication.CommandInsert(PluginVersion, true);
 
         [CommandMethod("BLXEDITROOM")]
         public static void EditRoom() => ventilationApplication.EditRoom(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT);

@@ -57,7 +57,7 @@ namespace BelviLix.Plugins.Application.Ventilation
 
         /// <summary>
         /// Inserts the product of a product file the user names: an air device, a silencer or a device package.
-        /// Silencers and dampers take the air flow of the duct the user selects.
+        /// Dampers take the air flow of the duct the user selects.
         /// </summary>
         /// <param name="pluginVersion">Plug-in version.</param>
         /// <param name="showInsertView">If the insert view is shown or the device is inserted from the command line.</param>
@@ -80,7 +80,6 @@ namespace BelviLix.Plugins.Application.Ventilation
                 }
                 else if (device is Silencer silencer)
                 {
-                    ReadDuctAirFlow(silencer);
                     VentilationService.InsertSilencer(silencer);
                 }
                 else
