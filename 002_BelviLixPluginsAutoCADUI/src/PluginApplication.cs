@@ -1,7 +1,7 @@
 /*
  * The plug-in's start: AutoCAD creates this class when it loads the assembly, and runs its commands.
- * Initialize sets up the ventilation application with its services and the ribbon; each command
- * hands its job to the ventilation application or to BelviLixMgr and the AHU classes.
+ * Initialize sets up the ribbon; each command hands its job to a ventilation application created
+ * for it, or to BelviLixMgr and the AHU classes.
  */
 using System;
 using System.Collections.Generic;
@@ -32,8 +32,6 @@ namespace BelviLix.Plugins.AutoCAD.UI
     /// </summary>
     public class PluginApplication : IExtensionApplication
     {
-        private static VentilationACADApplication ventilationApplication;
-
         private static string PluginFolder => Path.GetDirectoryName(typeof(PluginApplication).Assembly.Location);
 
         private static Version PluginVersion => typeof(PluginApplication).Assembly.GetName().Version;
@@ -41,13 +39,25 @@ namespace BelviLix.Plugins.AutoCAD.UI
         private static CustomerData CustomerData => CustomerData.CustomerSpecificData;
 
         /// <summary>
-        /// Creates the ventilation application with its connection module, and the ribbon panel.
+        /// Gets a new ventilation application with its services and connection module, so that each ventilation
+        /// command works on the BelviLix connection of the time it runs.
+        /// </summary>
+        private static VentilationACADApplication VentilationApplication
+        {
+            get
+            {
+                var application = new VentilationACADApplication(CustomerData.ApplicationName, Path.Combine(PluginFolder, "BelviLix.log4net.config"));
+                ((VentilationACADService)application.VentilationService).ConnectionModule = new VentilationConnectionModule(Path.Combine(PluginFolder, "ProductCloud.txt"));
+                return application;
+            }
+        }
+
+        /// <summary>
+        /// Creates the ribbon panel.
         /// </summary>
         public void Initialize()
         {
-            ventilationApplication = new VentilationACADApplication(CustomerData.ApplicationName, Path.Combine(PluginFolder, "BelviLix.log4net.config"));
-            ((VentilationACADService)ventilationApplication.VentilationService).ConnectionModule = new VentilationConnectionModule(Path.Combine(PluginFolder, "ProductCloud.txt"));
-            ventilationApplication.CreateRibbonPanel(new List<RibbonCommandData>
+            VentilationACADApplication.CreateRibbonPanel(new List<RibbonCommandData>
             {
                 Button("BLXINSERT", "Insert product", "Inserts the product of a product file."),
                 Button("BLXEDITROOM", "Edit room", "Edits the products of a room picked as a rectangle."),
@@ -71,25 +81,25 @@ namespace BelviLix.Plugins.AutoCAD.UI
         }
 
         [CommandMethod("BLXINSERT")]
-        public static void Insert() => ventilationApplication.CommandInsert(PluginVersion);
+        public static void Insert() => VentilationApplication.CommandInsert(PluginVersion);
 
         [CommandMethod("BLXEDITROOM")]
-        public static void EditRoom() => ventilationApplication.EditRoom(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT);
+        public static void EditRoom() => RunRoomCommand(height => VentilationApplication.EditRoom(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, height, null, SystemsSelectionValues));
 
         [CommandMethod("BLXEDITROOMPOLYGON")]
-        public static void EditPolygonRoom() => ventilationApplication.EditRoom(PluginVersion, RoomSelectionType.POLYGONSELECT);
+        public static void EditPolygonRoom() => RunRoomCommand(height => VentilationApplication.EditRoom(PluginVersion, RoomSelectionType.POLYGONSELECT, height, null, SystemsSelectionValues));
 
         [CommandMethod("BLXVIEWROOM")]
-        public static void ViewRoom() => ventilationApplication.ViewRoom(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, null, 0);
+        public static void ViewRoom() => RunRoomCommand(height => VentilationApplication.ViewRoom(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, null, height));
 
         [CommandMethod("BLXVIEWROOMAIR")]
-        public static void ViewRoomAirDistribution() => ventilationApplication.ViewRoomAirDistribution(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, null, 0);
+        public static void ViewRoomAirDistribution() => RunRoomCommand(height => VentilationApplication.ViewRoomAirDistribution(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, null, height));
 
         [CommandMethod("BLXVIEWROOMSOUND")]
-        public static void ViewRoomSound() => ventilationApplication.ViewRoomSound(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, null, 0);
+        public static void ViewRoomSound() => RunRoomCommand(height => VentilationApplication.ViewRoomSound(PluginVersion, RoomSelectionType.RECTANGULARAREASELECT, null, height));
 
         [CommandMethod("BLXVIEWPRODUCT")]
-        public static void ViewProduct() => ventilationApplication.ViewProduct(PluginVersion, null);
+        public static void ViewProduct() => VentilationApplication.ViewProduct(PluginVersion, null);
 
         /// <summary>
         /// Installs the unit or component of the file the AHU configurator wrote.
@@ -191,6 +201,27 @@ namespace BelviLix.Plugins.AutoCAD.UI
             {
                 ErrorHandler.ShowErrorMessage(e, CustomerData.GetApplicationNameVersion());
             }
+        }
+
+        /// <summary>
+        /// Asks for the room's height and runs the room command with it; Esc ends the command.
+        /// </summary>
+        private static void RunRoomCommand(Action<double> command)
+        {
+            PromptDoubleResult result = Application.DocumentManager.MdiActiveDocument.Editor.GetDistance(new PromptDistanceOptions("\nRoom height: "));
+            if (result.Status == PromptStatus.OK)
+            {
+                command(result.Value);
+            }
+        }
+
+        /// <summary>
+        /// Gives the systems selection of a room edit: the selection view is shown, with the systems of the room's
+        /// products as the defaults.
+        /// </summary>
+        private static object[] SystemsSelectionValues(List<ProductInstance> products)
+        {
+            return new object[] { true, products.SelectMany(product => new[] { product.SystemId, (product as ClimateBeamInstance)?.CoolingSystem?.ID, (product as ClimateBeamInstance)?.HeatingSystem?.ID }).ToList() };
         }
 
         /// <summary>

@@ -428,7 +428,11 @@ namespace BelviLix.Plugins.AutoCAD.Spaces
                         {
                             var airDevice = xRecord.DeserializeToProduct();
 
-                            project.AirDevices.Add(airDevice);
+                            if (!project.AirDevices.Exists(device => device.ID == airDevice.ID))
+                            {
+                                project.AirDevices.Add(airDevice);
+                            }
+
                             var variant = ventilationService.GetActiveVariant(ref airDevice, handle);
                             var productInstance = CreateProductInstance(handle, airDevice, variant);
                             if (productInstance != null)
@@ -575,6 +579,7 @@ namespace BelviLix.Plugins.AutoCAD.Spaces
                 {
                     // This attribute is not set thus the airflow is read from linked variant
                 }
+                productInstance.Sound = magiCom.GetPartAttribute<string>(handle, "/Part/Sound/Incoming/dB");
                 productInstance.SystemId = magiCom.GetPartAttribute<string>(handle, "/part/system/id");
                 productInstance.UserCode = magiCom.GetPartAttribute<string>(handle, "/part/usercode");
             }

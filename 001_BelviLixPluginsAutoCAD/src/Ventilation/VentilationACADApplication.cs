@@ -16,7 +16,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
 {
     public class VentilationACADApplication : VentilationApplication
     {
-        RibbonApplication ribbonApplication;
+        static RibbonApplication ribbonApplication;
 
         public VentilationACADApplication(string pluginName, string loggingConfigurationFile)
             : base(pluginName, loggingConfigurationFile)
@@ -25,9 +25,9 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
             SpaceService = new SpaceACADService(VentilationService as VentilationACADService);
         }
 
-        public void CreateRibbonPanel(List<RibbonCommandData> commandDataList)
+        public static void CreateRibbonPanel(List<RibbonCommandData> commandDataList)
         {
-            ribbonApplication = new RibbonApplication(CustomerData.Customer, commandDataList);
+            ribbonApplication = new RibbonApplication(CustomerData.CustomerSpecificData.Customer, commandDataList);
         }
 		
 		public override void CommandInsert(Version pluginVersion, bool showInsertView = false, PlatformSettings settings = null)

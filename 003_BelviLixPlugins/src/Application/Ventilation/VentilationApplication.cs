@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows;
+using System.Windows.Media.Media3D;
 using Autodesk.AutoCAD.EditorInput;
+using Autodesk.AutoCAD.Geometry;
 using BelviLix.Plugins.Application.ViewModels;
 using BelviLix.Plugins.AutoCAD.Utils;
 using BelviLix.Plugins.Models;
@@ -101,7 +103,8 @@ namespace BelviLix.Plugins.Application.Ventilation
         }
 
         /// <summary>
-        /// Lets the user select a room and change its products: add, update, replace and delete them.
+        /// Lets the user select a room and change its products: add, update, replace and delete them; the user picks
+        /// the place of each added product. The room's settings are saved with each of its products.
         /// </summary>
         /// <param name="pluginVersion">Plug-in version.</param>
         /// <param name="selType">Room selection type.</param>
@@ -139,7 +142,7 @@ namespace BelviLix.Plugins.Application.Ventilation
                 AirDevice device = project.AirDevices.Find(airDevice => airDevice.ID == instance.FamilyId);
                 if (string.IsNullOrEmpty(instance.Id))
                 {
-                    if (!instance.Deleted)
+                    if (!instance.Deleted && PickPosition((AirDeviceInstance)instance))
                     {
                         SpaceService.PlaceAirDevice(space, device, instance, VentilationService);
                     }
@@ -156,11 +159,16 @@ namespace BelviLix.Plugins.Application.Ventilation
                 {
                     SpaceService.UpdateDevice(deviceInstance, deviceInstance, device, VentilationService, space);
                 }
+                else
+                {
+                    XDataUtils.SetXrecord(instance.Id, CustomerData.XRecordApplicationName, CustomerData.XRecordVariableName + "_roomSettings", XmlSerializeUtils.SerializeObject(space.RoomSettings));
+                }
             }
         }
 
         /// <summary>
-        /// Shows the air flows of the products of the room the user selects.
+        /// Shows the air flows and pressure drops of the products of the room the user selects, with the supply and
+        /// extract totals.
         /// </summary>
         /// <param name="pluginVersion">Plug-in version.</param>
         /// <param name="selType">Room selection type.</param>
@@ -168,7 +176,7 @@ namespace BelviLix.Plugins.Application.Ventilation
         /// <param name="roomHeight">Height of the room.</param>
         public virtual void ViewRoomAirDistribution(Version pluginVersion, RoomSelectionType selType, PlatformSettings settings, double roomHeight)
         {
-            ShowRoom("Room air distribution", selType, settings, roomHeight);
+            ShowRoom(new InsertProductsViewConfig { Title = mPluginName + " - Room air distribution", ReadOnly = true, ShowRoomSettings = false }, selType, settings, roomHeight);
         }
 
         /// <summary>
@@ -180,12 +188,11 @@ namespace BelviLix.Plugins.Application.Ventilation
         /// <param name="roomHeight">Height of the room.</param>
         public virtual void ViewRoom(Version pluginVersion, RoomSelectionType selType, PlatformSettings settings, double roomHeight)
         {
-            ShowRoom("Room", selType, settings, roomHeight);
+            ShowRoom(new InsertProductsViewConfig { Title = mPluginName + " - Room", ReadOnly = true, ShowAirFlows = false }, selType, settings, roomHeight);
         }
 
         /// <summary>
-        /// Shows the operating points (air flow and pressure drop), which give the sound, of the products of the room
-        /// the user selects.
+        /// Shows the sound of each product of the room the user selects.
         /// </summary>
         /// <param name="pluginVersion">Plug-in version.</param>
         /// <param name="selType">Room selection type.</param>
@@ -193,7 +200,7 @@ namespace BelviLix.Plugins.Application.Ventilation
         /// <param name="roomHeight">Height of the room.</param>
         public virtual void ViewRoomSound(Version pluginVersion, RoomSelectionType selType, PlatformSettings settings, double roomHeight)
         {
-            ShowRoom("Room sound", selType, settings, roomHeight);
+            ShowRoom(new InsertProductsViewConfig { Title = mPluginName + " - Room sound", ReadOnly = true, ShowAirFlows = false, ShowRoomSettings = false, ShowSound = true }, selType, settings, roomHeight);
         }
 
         /// <summary>
@@ -266,6 +273,19 @@ namespace BelviLix.Plugins.Application.Ventilation
             return result.Status == PromptStatus.OK ? result.StringResult.Trim('"') : null;
         }
 
+        private static bool PickPosition(AirDeviceInstance instance)
+        {
+            Editor editor = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument.Editor;
+            PromptPointResult result = editor.GetPoint(new PromptPointOptions($"\nPosition of {instance.UserCode}: "));
+            if (result.Status == PromptStatus.OK)
+            {
+                Point3d point = result.Value.TransformBy(editor.CurrentUserCoordinateSystem);
+                instance.Position = new Point3D(point.X, point.Y, instance.Position.Z);
+            }
+
+            return result.Status == PromptStatus.OK;
+        }
+
         private void ReadDuctAirFlow(AirDevice device)
         {
             DuctData ductData = VentilationService.ReadDuctData(CustomerData.ApplicationName);
@@ -288,12 +308,12 @@ namespace BelviLix.Plugins.Application.Ventilation
             return project;
         }
 
-        private void ShowRoom(string title, RoomSelectionType selType, PlatformSettings settings, double roomHeight)
+        private void ShowRoom(InsertProductsViewConfig viewConfig, RoomSelectionType selType, PlatformSettings settings, double roomHeight)
         {
             SpaceProject project = SelectRoom(selType, roomHeight);
             if (project != null)
             {
-                SpaceService.ShowInsertProductsView(project, new InsertProductsViewConfig { Title = mPluginName + " - " + title, ReadOnly = true }, null, settings);
+                SpaceService.ShowInsertProductsView(project, viewConfig, null, settings);
             }
         }
 

@@ -1,4 +1,5 @@
 using System.Windows;
+using System.Windows.Controls;
 
 namespace BelviLix.Plugins.Application.ViewModels
 {
@@ -10,7 +11,8 @@ namespace BelviLix.Plugins.Application.ViewModels
         private readonly InsertProductsViewModel mViewModel;
 
         /// <summary>
-        /// Initializes a new instance of the <see cref="InsertProductsView"/> class.
+        /// Initializes a new instance of the <see cref="InsertProductsView"/> class, showing what the view model's
+        /// configuration asks for; the room's settings are editable where the products are.
         /// </summary>
         /// <param name="viewModel">View model holding the products.</param>
         public InsertProductsView(InsertProductsViewModel viewModel)
@@ -18,6 +20,11 @@ namespace BelviLix.Plugins.Application.ViewModels
             mViewModel = viewModel;
             DataContext = viewModel;
             InitializeComponent();
+            InsertProductsViewConfig config = viewModel.ViewConfig;
+            AirFlowColumn.Visibility = PressureDropColumn.Visibility = AirFlowSummary.Visibility = config.ShowAirFlows ? Visibility.Visible : Visibility.Collapsed;
+            SoundColumn.Visibility = config.ShowSound ? Visibility.Visible : Visibility.Collapsed;
+            RoomSettingsGrid.Visibility = config.ShowRoomSettings && viewModel.RoomSettings != null ? Visibility.Visible : Visibility.Collapsed;
+            RoomSettingsGrid.IsReadOnly = !viewModel.IsEditable;
         }
 
         private void AddButton_Click(object sender, RoutedEventArgs e)
@@ -27,6 +34,7 @@ namespace BelviLix.Plugins.Application.ViewModels
 
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
+            RoomSettingsGrid.CommitEdit(DataGridEditingUnit.Row, true);
             DialogResult = true;
         }
     }

@@ -76,6 +76,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         {
             Title = viewConfig?.Title ?? "Room";
             IsEditable = viewConfig?.ReadOnly != true;
+            ViewConfig = viewConfig ?? ViewConfig;
             mSpace = project.SpaceList.FirstOrDefault();
             if (mSpace != null)
             {
@@ -99,6 +100,11 @@ namespace BelviLix.Plugins.Application.ViewModels
         /// Gets a value indicating whether the user may change the products.
         /// </summary>
         public bool IsEditable { get; } = true;
+
+        /// <summary>
+        /// Gets what the view shows of the products and the room.
+        /// </summary>
+        public InsertProductsViewConfig ViewConfig { get; } = new InsertProductsViewConfig();
 
         /// <summary>
         /// Gets a value indicating whether the user chooses the systems of the product.
@@ -194,7 +200,8 @@ namespace BelviLix.Plugins.Application.ViewModels
         }
 
         /// <summary>
-        /// Adds the chosen variant of the chosen product to the room, at the room's centre and the variant's height.
+        /// Adds the chosen variant of the chosen product to the room, at the variant's height; the user picks its place
+        /// when the changes are applied.
         /// </summary>
         public void AddProduct()
         {
@@ -216,9 +223,7 @@ namespace BelviLix.Plugins.Application.ViewModels
                 };
             }
 
-            List<Point3D> corners = mSpace.Curves.Select(curve => curve.StartPoint).ToList();
-            instance.Position = corners.Count == 0 ? new Point3D(0, 0, variant.Offset)
-                : new Point3D(corners.Average(p => p.X), corners.Average(p => p.Y), variant.Offset);
+            instance.Position = new Point3D(0, 0, variant.Offset);
             instance.Direction = new Point3D(1, 0, 0);
             instance.Normal = new Point3D(0, 0, 1);
             instance.FamilyId = mSelectedDevice.ID;
@@ -329,6 +334,11 @@ namespace BelviLix.Plugins.Application.ViewModels
             /// Gets the pressure drop (Pa).
             /// </summary>
             public double PressureDrop => (Instance as AirDeviceInstance)?.PressureDrop ?? 0;
+
+            /// <summary>
+            /// Gets the sound (dB).
+            /// </summary>
+            public string Sound => (Instance as AirDeviceInstance)?.Sound;
 
             /// <summary>
             /// Gets or sets a value indicating whether the product is to be deleted.

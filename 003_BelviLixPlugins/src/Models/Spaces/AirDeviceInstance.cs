@@ -31,5 +31,10 @@ namespace BelviLix.Plugins.Models.Spaces
         /// Gets or sets the pressure drop (Pa).
         /// </summary>
         public double PressureDrop { get; set; }
+
+        /// <summary>
+        /// Gets or sets the sound (dB), as BelviLix gives it.
+        /// </summary>
+        public string Sound { get; set; }
     }
 }
