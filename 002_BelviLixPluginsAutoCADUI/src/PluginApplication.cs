@@ -7,6 +7,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Json;
+using System.Xml;
+using System.Xml.Linq;
 using Autodesk.AutoCAD.EditorInput;
 using Autodesk.AutoCAD.Runtime;
 using BelviLix.Plugins.Application.Ventilation;
@@ -98,9 +101,9 @@ namespace BelviLix.Plugins.AutoCAD.UI
         public static void InstallAhu() => Run(() =>
         {
             BaseBelviLixAhu ahu = ReadConfiguratorAhu();
-            if (ahu != null && ShowInstaller(ahu, InstallViewMode.Install))
+            if (ahu != null && ShowInstaller(ahu, InstallViewMode.Install) && !ahu.Install())
             {
-                ahu.Install();
+                Application.DocumentManager.MdiActiveDocument.Editor.WriteMessage("\nThe unit was not installed.");
             }
         });
 
@@ -114,6 +117,7 @@ namespace BelviLix.Plugins.AutoCAD.UI
             List<BaseBelviLixAhu> selected = BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to edit", false, CustomerData);
             BaseBelviLixAhu ahu = selected.LastOrDefault();
             BaseBelviLixAhu newAhu = ahu == null ? null : ReadConfiguratorAhu();
+            newAhu?.UpdateStaticData(ahu);
             if (newAhu == null || !ShowInstaller(newAhu, InstallViewMode.Update))
             {
                 return;
@@ -123,20 +127,20 @@ namespace BelviLix.Plugins.AutoCAD.UI
             {
                 ahu.UpdateData(newAhu);
             }
-            else if (ahu.Replace(newAhu))
+            else if (!ahu.Replace(newAhu))
             {
-                ahu = newAhu;
+                return;
             }
 
             if (selected.Count > 1)
             {
-                ahu.SetRelatedAhuId(selected[0]);
-                selected[0].SetRelatedAhuId(ahu);
+                newAhu.SetRelatedAhuId(selected[0]);
+                selected[0].SetRelatedAhuId(newAhu);
             }
         });
 
         [CommandMethod("BLXAHUMOVE")]
-        public static void MoveAhu() => Run(() => BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to move", false, CustomerData).LastOrDefault()?.Move());
+        public static void MoveAhu() => Run(() => BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to move", false, CustomerData).LastOrDefault()?.Move(true, false));
 
         [CommandMethod("BLXAHUREMOVE")]
         public static void RemoveAhu() => Run(() => BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to remove", false, CustomerData).LastOrDefault()?.Remove());
@@ -194,7 +198,8 @@ namespace BelviLix.Plugins.AutoCAD.UI
         }
 
         /// <summary>
-        /// Reads the unit or component of the file the user names.
+        /// Reads the unit or component of the file the user names into the plug-in's classes, whatever type hints the file
+        /// carries: the connections become BelviLixAhuConnection, the children in Childs BelviLixAhuComponent.
         /// </summary>
         /// <returns>The unit, or null if the user named no file.</returns>
         private static BaseBelviLixAhu ReadConfiguratorAhu()
@@ -205,9 +210,15 @@ namespace BelviLix.Plugins.AutoCAD.UI
                 return null;
             }
 
-            string data = File.ReadAllText(result.StringResult.Trim('"'));
-            BaseBelviLixAhu ahu = JSonSerializeUtils.DeserializeObject<BelviLixAhu>(data);
-            return ahu.IsComponent ? JSonSerializeUtils.DeserializeObject<BelviLixAhuComponent>(data) : ahu;
+            XElement json = XElement.Load(JsonReaderWriterFactory.CreateJsonReader(File.ReadAllBytes(result.StringResult.Trim('"')), XmlDictionaryReaderQuotas.Max));
+            json.DescendantsAndSelf().Attributes("__type").Remove();
+            foreach (XElement item in json.Descendants("item").Where(item => item.Parent.Name == "Connections" || item.Parent.Name == "Childs"))
+            {
+                item.SetAttributeValue("__type", (item.Parent.Name == "Childs" ? nameof(BelviLixAhuComponent) : nameof(BelviLixAhuConnection)) + ":#" + typeof(BelviLixAhu).Namespace);
+            }
+
+            Type type = (bool?)json.Element("IsComponent") == true ? typeof(BelviLixAhuComponent) : typeof(BelviLixAhu);
+            return (BaseBelviLixAhu)new DataContractJsonSerializer(type).ReadObject(json.CreateReader());
         }
 
         /// <summary>

@@ -57,6 +57,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public bool IsValid => mObject != null && mObject.Database != null;
 
+        public bool IsErased => mObject != null && mObject.IsErased;
+
         public Handle Handle => mObject == null ? new Handle() : mObject.Handle;
 
         internal DBObject Target => mObject;
@@ -884,6 +886,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
             }
 
             return obj.ObjectId;
+        }
+
+        /// <summary>
+        /// Finds the object with the handle, erased or not; false if no object has it.
+        /// </summary>
+        public bool TryGetObjectId(Handle handle, out ObjectId id)
+        {
+            id = mObjects.TryGetValue(handle.Value, out DBObject obj) ? obj.ObjectId : ObjectId.Null;
+            return !id.IsNull;
         }
 
         /// <summary>

@@ -543,8 +543,9 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         /// Moves AHU to another location and/or rotates it.
         /// </summary>
         /// <param name="applyInstallationHeight">When true, adjust new position based on InstallationHeight</param>
+        /// <param name="eraseOnCancel">When true, as in an install, a cancelled move erases the AHU and its connections; otherwise it stays where it was</param>
         /// <returns>True if moved successfully, false otherwise</returns>
-        public bool Move(bool applyInstallationHeight = true)
+        public bool Move(bool applyInstallationHeight = true, bool eraseOnCancel = true)
         {
             MagiComUtils magiComUtils = MagiComUtils.GetMagiComUtilsInstance();
             var initialPositionZ = Position.Z;
@@ -556,6 +557,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
             if (JigglerUtils.Jigg(objects, Position) != JigglerUtils.JigglingResult.JigglingResultOk)
             {
+                if (!eraseOnCancel) { return false; }
                 magiComUtils.ErasePart(objects);
                 Handle = string.Empty;   // set handle empty even if deleted from the drawing
                 return false;

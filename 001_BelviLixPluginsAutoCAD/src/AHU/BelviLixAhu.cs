@@ -74,13 +74,15 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
 
         /// <summary>
-        /// Installs AHU
+        /// Installs AHU and saves it with the unit in the drawing
         /// </summary>
         /// <returns>True if the AHU has been installed successfully, false otherwise</returns>
         public override bool Install()
         {
             Position = new Point3D(0, 0, 0);
-            return InstallToDrw(true);
+            if (!InstallToDrw(true)) { return false; }
+            SaveAhu();
+            return true;
         }
 
 

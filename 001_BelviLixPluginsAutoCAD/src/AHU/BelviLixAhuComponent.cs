@@ -19,11 +19,19 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
         public override bool Install()
         {
+            this.Position = new Point3D(0, 0, 0);
+            return InstallToDrw(true);
+        }
+
+        /// <summary>
+        /// Shows the component in the drawing: with move the user places it, in a duct if one is there; without, it stays at its position.
+        /// </summary>
+        protected override bool InstallToDrw(bool move, bool convertUCS = true)
+        {
             string customer = string.Empty;
             if (this.CustomerData != null)
                 customer = this.CustomerData.ApplicationName;
 
-            this.Position = new Point3D(0, 0, 0);
             string blockName = this.CreateACADBlockFromDXF(customer);
             if (blockName == string.Empty)
             {
@@ -32,7 +40,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
             if (MagiComUtils.GetMagiComUtilsInstance().IsBelviLixLoaded(20130400))
             {
-                if (CreateCustomObjectWithConnections(true))
+                if (CreateCustomObjectWithConnections(convertUCS))
                 {
                     this.SaveAhu();
                     if (ParentHandle != null)
@@ -41,7 +49,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                             this.Handle, ParentAhuAttributeName, ParentHandle
                             );
                     }
-                    bool insertOk = false;
+                    bool insertOk = !move;
                     double originalComponentZ = this.Position.Z;
                     while (!insertOk)
                     {
@@ -79,7 +87,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             com.Handle = this.Handle;
             com.CopyConnectionHandles(this);
             com.SaveAhu();
-            foreach (BelviLixAhuConnection connection in this.Connections)
+            foreach (BelviLixAhuConnection connection in com.Connections)
             {
                 if (connection.ConnectionType == "pipe")
                 {

@@ -3,8 +3,8 @@
  * a Windows Forms control, binds a GraphicsSystemPreview to the active document and that control's
  * window handle, and attempts a first draw. UpdatePreview, serialised by a lock shared by all
  * instances, clears the preview and then, under a document lock and a transaction, finds or
- * creates an entity for the unit. It adds a system-coloured arrow for each connection and frames
- * the result. Entities built here are collected in createdEntities.
+ * creates an entity for the unit. It adds a system-coloured arrow for each connection to the
+ * preview, not to the drawing, and frames the result. Entities built here are collected in createdEntities.
  */
 using System;
 using System.Collections.Generic;
@@ -160,9 +160,9 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                 {
                     using (Transaction tr = doc.TransactionManager.StartTransaction())
                     {
-                        // Opened for write because arrows are appended to it. If the as-cast gives
-                        // null, the arrows and the view setup are skipped.
-                        var blockTableRecord = tr.GetObject(document.Database.CurrentSpaceId, OpenMode.ForWrite) as BlockTableRecord;
+                        // Only read: the arrows are drawn in the preview, not added to it. If the
+                        // as-cast gives null, the arrows and the view setup are skipped.
+                        var blockTableRecord = tr.GetObject(document.Database.CurrentSpaceId, OpenMode.ForRead) as BlockTableRecord;
                         Entity entityToRender = null;
                         // A default Matrix3d is all zeros, not the identity. Every branch that
                         // sets entityToRender also replaces it.
@@ -265,10 +265,9 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                             //Create Direction Arrows
                             foreach (Entity arrow in CreateAirflowArrows(ucsRotation, ahu.CustomerData.SupplySystemColor, ahu.CustomerData.OutdoorSystemColor, ahu.CustomerData.ExtractSystemColor, ahu.CustomerData.ExhaustSystemColor))
                             {
+                                // Like the unit's block reference, each arrow is rendered and
+                                // tracked here but never appended to the database.
                                 createdEntities.Add(arrow);
-                                // Each arrow is appended to the current space within this
-                                // transaction.
-                                blockTableRecord.AppendEntity(arrow);
                                 graphicsPreview.AddEntity(arrow);
                             }
 
@@ -278,8 +277,7 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                             graphicsPreview.ZoomExtents();
                             graphicsPreview.ZoomView(0.8);
                         }
-                        // Committing keeps the appended arrows; if the using block were left
-                        // without a commit, the transaction would abort them.
+                        // Committing keeps the block definition imported from the DXF file.
                         tr.Commit();
                     }
                 }
@@ -296,7 +294,7 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
         private List<Entity> CreateAirflowArrows(Matrix3d block_m, Color? supplySystem, Color? outdoorSystem, Color? extractSystem, Color? exhaustSystem)
         {
             // Builds one arrow per connection of the unit and returns them without adding them
-            // anywhere; the caller appends and renders them.
+            // anywhere; the caller renders them.
             List<Entity> result = new List<Entity>();
 
             //Check if Item is AHU

@@ -27,7 +27,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         /// <param name="systems">Systems of the BelviLix project.</param>
         /// <param name="project">Configurator project holding the units.</param>
         /// <param name="mode">Installer mode.</param>
-        /// <param name="validateSystems">If every connected, unplugged connection of the units must be joined to a project system before OK.</param>
+        /// <param name="validateSystems">If every connected connection of the units, plugs included, must be joined to a project system before OK.</param>
         public InstallViewModel(PluginPlatform platform, CustomerData customerData, List<BelviLixProjectSystem> systems, AhuProject project, InstallViewMode mode, bool validateSystems)
         {
             Title = $"{customerData?.ApplicationName} - {mode} ({platform})";
@@ -78,7 +78,7 @@ namespace BelviLix.Plugins.Application.ViewModels
 
         /// <summary>
         /// Gets the command that accepts the dialog; its parameter is the window. It cannot run in view mode, nor,
-        /// when systems are validated, before every connection in use is joined to a project system.
+        /// when systems are validated, before every connection in use (each gets a connection stub, plugs included) is joined to a project system.
         /// </summary>
         public ICommand OkCommand { get; }
 
@@ -90,7 +90,7 @@ namespace BelviLix.Plugins.Application.ViewModels
             }
 
             return !mValidateSystems
-                || Project.Ahus.All(ahu => ahu.Connections.All(c => c.IsPlug() || !c.ConnectionStatus || Systems.Exists(s => s.ID == c.SystemID)));
+                || Project.Ahus.All(ahu => ahu.Connections.All(c => !c.ConnectionStatus || Systems.Exists(s => s.ID == c.SystemID)));
         }
 
         private class RelayCommand : ICommand

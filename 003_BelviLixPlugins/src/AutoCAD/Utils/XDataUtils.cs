@@ -18,13 +18,18 @@ namespace BelviLix.Plugins.AutoCAD.Utils
         /// <param name="handle">Hexadecimal handle of the object.</param>
         /// <param name="appName">Application name.</param>
         /// <param name="varName">Variable name.</param>
-        /// <returns>The text, or an empty string if there is none.</returns>
+        /// <returns>The text, or an empty string if there is none or the object is unknown or erased.</returns>
         public static string GetXrecord(string handle, string appName, string varName)
         {
             Database db = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database;
+            if (!db.TryGetObjectId(new Handle(Convert.ToInt64(handle, 16)), out ObjectId id) || id.IsErased)
+            {
+                return string.Empty;
+            }
+
             using (Transaction tr = db.TransactionManager.StartTransaction())
             {
-                DBObject obj = tr.GetObject(db.GetObjectId(false, new Handle(Convert.ToInt64(handle, 16)), 0), OpenMode.ForRead);
+                DBObject obj = tr.GetObject(id, OpenMode.ForRead);
                 if (obj.ExtensionDictionary.IsNull)
                 {
                     return string.Empty;
