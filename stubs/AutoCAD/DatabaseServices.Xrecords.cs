@@ -21,11 +21,8 @@ namespace Autodesk.AutoCAD.DatabaseServices
     {
         public TypedValue(int typeCode, object value)
         {
-            TypeCode = (short)typeCode;
             Value = value;
         }
-
-        public short TypeCode { get; }
 
         public object Value { get; }
     }

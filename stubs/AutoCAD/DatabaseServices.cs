@@ -579,7 +579,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
         /// <summary>
         /// The path of the drawing an external reference points to; empty for ordinary blocks.
         /// </summary>
-        public string PathName { get; internal set; } = string.Empty;
+        public string PathName { get; } = string.Empty;
 
         internal IEnumerable<Entity> Entities => mEntities.Where(e => !e.IsErased);
 
@@ -641,15 +641,15 @@ namespace Autodesk.AutoCAD.DatabaseServices
     /// </summary>
     public class ViewportTableRecord : SymbolTableRecord
     {
-        public double Height { get; internal set; } = 100.0;
+        public double Height { get; } = 100.0;
 
-        public double Width { get; internal set; } = 100.0;
+        public double Width { get; } = 100.0;
 
-        public Point3d Target { get; internal set; }
+        public Point3d Target { get; }
 
-        public Vector3d ViewDirection { get; internal set; } = Vector3d.ZAxis;
+        public Vector3d ViewDirection { get; } = Vector3d.ZAxis;
 
-        public double ViewTwist { get; internal set; }
+        public double ViewTwist { get; }
     }
 
     public class ViewTableRecord : SymbolTableRecord

@@ -93,7 +93,7 @@ namespace Autodesk.AutoCAD.GraphicsSystem
         {
         }
 
-        public bool IsDisposed { get; private set; }
+        public bool IsDisposed { get; }
 
         public Model CreateAutoCADModel(GraphicsKernel kernel)
         {
