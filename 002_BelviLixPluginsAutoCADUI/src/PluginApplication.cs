@@ -16,7 +16,6 @@ using BelviLix.Plugins.Application.Ventilation;
 using BelviLix.Plugins.AutoCAD.AHU;
 using BelviLix.Plugins.AutoCAD.UI.ViewModels;
 using BelviLix.Plugins.AutoCAD.UI.Views;
-using BelviLix.Plugins.AutoCAD.Utils;
 using BelviLix.Plugins.AutoCAD.Ventilation;
 using BelviLix.Plugins.Models;
 using BelviLix.Plugins.Models.AHU;
