@@ -155,8 +155,16 @@ namespace BelviLix.Plugins.AutoCAD.UI
         [CommandMethod("BLXAHUMOVE")]
         public static void MoveAhu() => Run(() => BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to move", false, CustomerData).LastOrDefault()?.Move(true, false));
 
+        /// <summary>
+        /// Removes a unit with its duct components, or a component.
+        /// </summary>
         [CommandMethod("BLXAHUREMOVE")]
-        public static void RemoveAhu() => Run(() => BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to remove", false, CustomerData).LastOrDefault()?.Remove());
+        public static void RemoveAhu() => Run(() =>
+        {
+            BaseBelviLixAhu ahu = BelviLixMgr.SelectBelviLixAhuOrComponent("Select the unit to remove", false, CustomerData).LastOrDefault();
+            (ahu as BelviLixAhu)?.RemoveChildren();
+            ahu?.Remove();
+        });
 
         [CommandMethod("BLXAHUAIRFLOWS")]
         public static void GetAhuAirFlows() => Run(() =>

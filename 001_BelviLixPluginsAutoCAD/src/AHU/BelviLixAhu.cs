@@ -74,7 +74,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
 
         /// <summary>
-        /// Installs AHU and saves it with the unit in the drawing
+        /// Installs AHU and saves it with the unit in the drawing, then installs each of its duct components as a component is
         /// </summary>
         /// <returns>True if the AHU has been installed successfully, false otherwise</returns>
         public override bool Install()
@@ -82,6 +82,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             Position = new Point3D(0, 0, 0);
             if (!InstallToDrw(true)) { return false; }
             SaveAhu();
+            Childs.ForEach(child => child.Install());
             return true;
         }
 

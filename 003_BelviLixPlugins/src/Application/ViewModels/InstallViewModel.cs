@@ -27,7 +27,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         /// <param name="systems">Systems of the BelviLix project.</param>
         /// <param name="project">Configurator project holding the units.</param>
         /// <param name="mode">Installer mode.</param>
-        /// <param name="validateSystems">If every connected connection of the units, plugs included, must be joined to a project system before OK.</param>
+        /// <param name="validateSystems">If every connected connection and every pipe connection of the units and their components, plugs included, must be joined to a project system before OK.</param>
         public InstallViewModel(PluginPlatform platform, CustomerData customerData, List<BelviLixProjectSystem> systems, AhuProject project, InstallViewMode mode, bool validateSystems)
         {
             Title = $"{customerData?.ApplicationName} - {mode} ({platform})";
@@ -37,7 +37,7 @@ namespace BelviLix.Plugins.Application.ViewModels
             mValidateSystems = validateSystems;
             OkCommand = new RelayCommand(window => ((Window)window).DialogResult = true, window => CanAccept());
 
-            foreach (PluginAhu ahu in project.Ahus)
+            foreach (PluginAhu ahu in AhusAndComponents)
             {
                 ahu.CustomerData = customerData;
             }
@@ -64,6 +64,11 @@ namespace BelviLix.Plugins.Application.ViewModels
         public AhuProject Project { get; }
 
         /// <summary>
+        /// Gets the units of the configurator project, each followed by its duct components, for the user to switch between.
+        /// </summary>
+        public List<PluginAhu> AhusAndComponents => Project.Ahus.SelectMany(ahu => new[] { ahu }.Concat(ahu.Childs)).ToList();
+
+        /// <summary>
         /// Gets or sets the unit or component shown.
         /// </summary>
         public PluginAhu CurrentAhuOrComponent
@@ -78,7 +83,8 @@ namespace BelviLix.Plugins.Application.ViewModels
 
         /// <summary>
         /// Gets the command that accepts the dialog; its parameter is the window. It cannot run in view mode, nor,
-        /// when systems are validated, before every connection in use (each gets a connection stub, plugs included) is joined to a project system.
+        /// when systems are validated, before every connection of the units and their components that gets a connection stub (those in use,
+        /// plugs included, and every pipe connection, as a coil's stub takes its first connection's system) is joined to a project system.
         /// </summary>
         public ICommand OkCommand { get; }
 
@@ -90,7 +96,7 @@ namespace BelviLix.Plugins.Application.ViewModels
             }
 
             return !mValidateSystems
-                || Project.Ahus.All(ahu => ahu.Connections.All(c => !c.ConnectionStatus || Systems.Exists(s => s.ID == c.SystemID)));
+                || AhusAndComponents.All(ahu => ahu.Connections.All(c => (!c.ConnectionStatus && c.ConnectionType != "pipe") || Systems.Exists(s => s.ID == c.SystemID)));
         }
 
         private class RelayCommand : ICommand
