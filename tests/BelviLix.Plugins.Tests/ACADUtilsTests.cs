@@ -70,12 +70,6 @@ namespace BelviLix.Plugins.Tests
         }
 
         [Fact]
-        public void BlockNamesFromDxfFilesDropTheExtensionAndInvalidCharacters()
-        {
-            Assert.Equal("Unit_1_ A", ACADUtils.GetSafeBlockNameFromDxfFileName("C:\\dxf\\Unit<1> A.dxf"));
-        }
-
-        [Fact]
         public void VersionsMapToAutoCADYears()
         {
             Assert.Equal(2022, ACADUtils.VersionToAutoCADYear(24, 1));

@@ -10,15 +10,14 @@ namespace BelviLix.Plugins.Tests
     public class VentilationACADApplicationTests : AcadDocumentFixture
     {
         [Fact]
-        public void RoomSettingsKeepWhatTheProductsAgreeOn()
+        public void RoomSettingsKeepWhatTheProductsAgreeOnAndSkipProductsWithout()
         {
             var app = new VentilationACADApplication("Test", "none.config");
-            var handles = new List<string> { SaveRoomSettings("Noise", "30", "Height", "2.7"), SaveRoomSettings("Noise", "30", "Height", "3.0") };
+            var handles = new List<string> { SaveRoomSettings("Noise", "30", "Height", "2.7"), AddLine(1), SaveRoomSettings("Noise", "30", "Height", "3.0") };
 
             RoomSettings settings = app.GetRoomSettings(handles);
 
             Assert.Equal(new[] { "Noise=30" }, settings.Settings.ConvertAll(s => s.Name + "=" + s.Value));
-            Assert.Null(app.GetRoomSettings(new List<string> { AddLine(1) }));
         }
 
         private string SaveRoomSettings(params string[] nameValues)

@@ -110,7 +110,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 foreach (string id in idList)
                 {
                     var xRecord = XDataUtils.GetXrecord(id, CustomerData.XRecordApplicationName, CustomerData.XRecordVariableName + "_roomSettings");
-                    roomSettingsList.Add(XmlSerializeUtils.DeserializeObject<RoomSettings>(xRecord));
+                    roomSettingsList.Add(string.IsNullOrEmpty(xRecord) ? null : XmlSerializeUtils.DeserializeObject<RoomSettings>(xRecord));
                 }
                 return new RoomSettings().Validate(roomSettingsList);
             }

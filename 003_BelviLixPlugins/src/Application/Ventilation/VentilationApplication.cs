@@ -59,7 +59,7 @@ namespace BelviLix.Plugins.Application.Ventilation
 
         /// <summary>
         /// Inserts the product of a product file the user names: an air device, a silencer or a device package.
-        /// Dampers take the air flow of the duct the user selects.
+        /// Dampers placed through the insert view take the air flow of the duct the user selects.
         /// </summary>
         /// <param name="pluginVersion">Plug-in version.</param>
         /// <param name="showInsertView">If the insert view is shown or the device is inserted from the command line.</param>
@@ -86,7 +86,7 @@ namespace BelviLix.Plugins.Application.Ventilation
                 }
                 else
                 {
-                    if (device is FlowDamper || device is FireDamper)
+                    if (showInsertView && (device is FlowDamper || device is FireDamper))
                     {
                         ReadDuctAirFlow(device);
                     }

@@ -29,7 +29,7 @@ namespace BelviLix.Plugins.Application.ViewModels
         /// <param name="ventSystems">Ventilation systems of the project.</param>
         /// <param name="coolHeatSystems">Cooling and heating systems of the project.</param>
         /// <param name="showSystemSelection">If the user chooses the systems of the product.</param>
-        /// <param name="selectedSystems">Systems given to products that have none, or null.</param>
+        /// <param name="selectedSystems">Systems given to the products, or null; a product keeps its own system where none of its kind is selected.</param>
         /// <param name="settings">Platform settings.</param>
         public InsertProductsViewModel(List<AirDevice> devices, List<BelviLixProjectSystem> ventSystems, List<BelviLixProjectSystem> coolHeatSystems, bool showSystemSelection, List<BelviLixProjectSystem> selectedSystems = null, PlatformSettings settings = null)
         {
@@ -49,11 +49,11 @@ namespace BelviLix.Plugins.Application.ViewModels
 
                 foreach (AirDeviceVariant variant in device.Variants)
                 {
-                    variant.SystemId = string.IsNullOrEmpty(variant.SystemId) ? DefaultAirSystemId(device.Class) : variant.SystemId;
+                    variant.SystemId = DefaultAirSystemId(device.Class) ?? variant.SystemId;
                     if (variant is ClimateBeamVariant beamVariant)
                     {
-                        beamVariant.CoolingSystem = beamVariant.CoolingSystem ?? DefaultPipeSystem(PipeSystemType.PipeSystemType_Cooling);
-                        beamVariant.HeatingSystem = beamVariant.HeatingSystem ?? DefaultPipeSystem(PipeSystemType.PipeSystemType_Heating);
+                        beamVariant.CoolingSystem = DefaultPipeSystem(PipeSystemType.PipeSystemType_Cooling) ?? beamVariant.CoolingSystem;
+                        beamVariant.HeatingSystem = DefaultPipeSystem(PipeSystemType.PipeSystemType_Heating) ?? beamVariant.HeatingSystem;
                     }
                 }
             }
