@@ -117,9 +117,9 @@ namespace BelviLix.Plugins.AutoCAD.UI
 
         protected override void Dispose(bool disposing)
         {
-            // Disposes the attached preview on every call, whatever the value of disposing, before
-            // the base control releases its handle.
-            if (graphicsPreview != null)
+            // Disposes the attached preview only on an explicit Dispose, not from the finalizer,
+            // before the base control releases its handle.
+            if (disposing && graphicsPreview != null)
             {
                 graphicsPreview.Dispose();
             }

@@ -60,6 +60,14 @@ namespace BelviLix.Plugins.Tests
             Assert.Equal(dragged.ToArray(), preview.mpView.ViewingMatrix.ToArray());
         }
 
+        [Fact]
+        public void TheFinalizerLeavesThePreviewToItsOwner()
+        {
+            control.Finalizing();
+
+            Assert.NotNull(preview.mpView);
+        }
+
         /// <summary>
         /// Lets the tests raise the control's mouse events.
         /// </summary>
@@ -77,6 +85,11 @@ namespace BelviLix.Plugins.Tests
             public void Move(MouseEventArgs e) => OnMouseMove(e);
 
             public void Wheel(MouseEventArgs e) => OnMouseWheel(e);
+
+            /// <summary>
+            /// What the control's finalizer calls.
+            /// </summary>
+            public void Finalizing() => Dispose(false);
         }
     }
 }

@@ -4,7 +4,8 @@
  * window handle, and attempts a first draw. UpdatePreview, serialised by a lock shared by all
  * instances, clears the preview and then, under a document lock and a transaction, finds or
  * creates an entity for the unit. It adds a system-coloured arrow for each connection to the
- * preview, not to the drawing, and frames the result. Entities built here are collected in createdEntities.
+ * preview, not to the drawing, and frames the result. Entities built here are collected in createdEntities
+ * and disposed when the preview is next erased or disposed.
  */
 using System;
 using System.Collections.Generic;
@@ -42,8 +43,8 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
         private Autodesk.AutoCAD.ApplicationServices.Document document;
         PluginAhu ahu;
         /// <summary>
-        /// Holds the block references and arrows built for rendering. This class only ever adds to
-        /// it and never removes anything.
+        /// Holds the block references and arrows built for rendering. They are disposed when the
+        /// preview is erased for the next update, and in Dispose.
         /// </summary>
         HashSet<Entity> createdEntities;
 
@@ -120,6 +121,11 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                 // The preview is disposed before the control whose handle it draws into.
                 graphicsPreview.Dispose();
                 graphicsPreview = null;
+                foreach (Entity entity in createdEntities)
+                {
+                    entity.Dispose();
+                }
+                createdEntities.Clear();
 
                 GraphicsPreviewControl.Dispose();
                 GraphicsPreviewControl = null;
@@ -151,6 +157,12 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                 }
 
                 graphicsPreview.ErasePreview();
+                // The erased preview no longer draws the entities built for it by the last update.
+                foreach (Entity entity in createdEntities)
+                {
+                    entity.Dispose();
+                }
+                createdEntities.Clear();
                 graphicsPreview.SetVisualStyle(VisualStyleType.Conceptual);
 
                 var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -248,7 +260,6 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                                 entityToRender = br;
                                 graphicsPreview.AddEntity(entityToRender);
                                 createdEntities.Add(entityToRender);
-                                graphicsPreview.AddEntity(entityToRender);
 
                                 // Stores the handle of the block definition, not of the reference,
                                 // on the unit. The flag stops the DXF from being imported again on
@@ -263,7 +274,7 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                         if (entityToRender != null && blockTableRecord != null)
                         {
                             //Create Direction Arrows
-                            foreach (Entity arrow in CreateAirflowArrows(ucsRotation, ahu.CustomerData.SupplySystemColor, ahu.CustomerData.OutdoorSystemColor, ahu.CustomerData.ExtractSystemColor, ahu.CustomerData.ExhaustSystemColor))
+                            foreach (Entity arrow in CreateAirflowArrows(ucsRotation, ahu.CustomerData?.SupplySystemColor, ahu.CustomerData?.OutdoorSystemColor, ahu.CustomerData?.ExtractSystemColor, ahu.CustomerData?.ExhaustSystemColor))
                             {
                                 // Like the unit's block reference, each arrow is rendered and
                                 // tracked here but never appended to the database.
