@@ -40,7 +40,10 @@ namespace BelviLix.Plugins.AutoCAD
             BelviLixAhu belviLixAhu = BelviLixAhu.CreateAhu(dataFromXrecord);
             belviLixAhu.Handle = acadHandlesList[0];
             if (belviLixAhu.IsComponent && !only_unit)
+            {
               selectedAhu = BelviLixAhuComponent.CreateAhu(dataFromXrecord);
+              selectedAhu.Handle = acadHandlesList[0];
+            }
             if (string.IsNullOrEmpty(belviLixAhu.CustomerData.ApplicationName))
               belviLixAhu.CustomerData = customerData;
             if (belviLixAhu.IsComponent && selectedAhu != null && string.IsNullOrEmpty(selectedAhu.CustomerData.ApplicationName))
@@ -248,7 +251,7 @@ namespace BelviLix.Plugins.AutoCAD
         if (retVal == SelectObjectsRetVal.OK && acadHandlesList.Count >= 0)
           GetDataFromACADObjects(ref straightOrBendFound, ref shape, ref width, ref height, ref diameter, ref airFlow_ls, ref sounds_dB, acadHandlesList);
       }
-      if (device != null)
+      if (device != null && straightOrBendFound)
       {
         device.Properties.SetPropertyValue<int>("Shape_ID", (int) shape);
         device.Properties.SetPropertyValue<double>("Width_mm", width);
@@ -257,7 +260,7 @@ namespace BelviLix.Plugins.AutoCAD
         device.Properties.SetPropertyValue<double>("AirFlow_ls", airFlow_ls);
         device.Properties.SetPropertyValue<string>("Sounds_dB", sounds_dB);
       }
-      return true;
+      return straightOrBendFound;
     }
 
     public static BelviLix.Plugins.Models.Ventilation.DuctData ReadDuctData(string applicationName, string prompt)

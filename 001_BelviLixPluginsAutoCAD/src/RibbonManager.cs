@@ -86,7 +86,7 @@ namespace BelviLix.Plugins.AutoCAD
 		public void Execute(object parameter)
 		{
 			Document doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
-			if (parameter is RibbonButton)
+			if (parameter is RibbonButton && doc != null)
 			{
 				RibbonButton button = parameter as RibbonButton;
 				doc.SendStringToExecute(button.CommandParameter?.ToString() + " ", true, false, false);

@@ -1,7 +1,9 @@
 using Autodesk.AutoCAD.DatabaseServices;
+using Autodesk.AutoCAD.EditorInput;
 using BelviLix.Plugins.AutoCAD;
 using BelviLix.Plugins.AutoCAD.Utils;
 using BelviLix.Plugins.Models;
+using BelviLix.Plugins.Models.Device;
 using Xunit;
 
 namespace BelviLix.Plugins.Tests
@@ -25,6 +27,16 @@ namespace BelviLix.Plugins.Tests
 
             Assert.Null(BelviLixMgr.GetAhuObjectByHandle<PropertyBag>(handle, customer));
             Assert.Null(BelviLixMgr.GetAhuObjectByHandle<PropertyBag>("FFFF", customer));
+        }
+
+        [Fact]
+        public void CancelledDuctSelectionGivesTheDeviceNoData()
+        {
+            Document.Editor.Responses.Enqueue(PromptStatus.Cancel);
+            PluginDevice device = new PluginDevice();
+
+            Assert.False(BelviLixMgr.GetDataFromDuctOrBend("Select a duct or bend", device, CustomerData.CustomerSpecificData, false));
+            Assert.Empty(device.Properties);
         }
     }
 }

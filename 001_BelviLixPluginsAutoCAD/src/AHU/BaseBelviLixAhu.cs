@@ -364,7 +364,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                     if (firstConnection.ConnectionType == "duct")
                     {
                         // Duct with multiple supplies or extracts?
-                        if (IsComponent && typeConnectionsPair.Value.Count > 1)
+                        if (IsComponent && typeConnectionsPair.Value.FindAll(conn => conn.ConnectionStatus).Count > 1)
                         {
                             productType = "NBranch";
                         }
@@ -414,9 +414,9 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                             connection.Handle = connectionHandle;
 
                             // Set air flow limits for duct connection
-                            if (firstConnection.SystemType != "outdoor" && firstConnection.SystemType != "exhaust")
+                            if (connection.SystemType != "outdoor" && connection.SystemType != "exhaust")
                             {
-                                firstConnection.SetAirFlowLimits();
+                                connection.SetAirFlowLimits();
                             }
                         }
 
@@ -620,6 +620,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             if (Math.Abs(newOffsetValue) > 0.001)
             {
                 InstallationHeight_mm = newOffsetValue;
+            }
+            else
+            {
+                InstallationHeight_mm = 0;
             }
 
         }

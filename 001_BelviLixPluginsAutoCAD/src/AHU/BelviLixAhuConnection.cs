@@ -40,6 +40,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                         catch (Exception)
                         {
                             airFlow = 0;
+                            valneRaUtils.LogErrors = temp;
                             throw new ApplicationException("The selected unit is connected to ductwork which is not calculated or ductwork's calculated pressure drop is zero.");
                         }
                         if (airFlow != 0)
