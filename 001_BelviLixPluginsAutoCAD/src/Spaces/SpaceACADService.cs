@@ -200,7 +200,7 @@ namespace BelviLix.Plugins.AutoCAD.Spaces
                     List<BelviLixProjectSystem> systems = magiCom.GetVentilationSystems();
                     systems.AddRange(magiCom.GetCoolingAndHeatingSystems());
                     var parsedSystem = systems.Find(sys => sys.ID == systemId);
-                    if (parsedSystem.SystemTypeID == MagiDefines.EWA_SystemType.EWST_HEATINGANDCOOLINGSYSTEM)
+                    if (parsedSystem != null && parsedSystem.SystemTypeID == MagiDefines.EWA_SystemType.EWST_HEATINGANDCOOLINGSYSTEM)
                     {
                         if (parsedSystem?.Temp1 > parsedSystem?.Temp2)
                         {

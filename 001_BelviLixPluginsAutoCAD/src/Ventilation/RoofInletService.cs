@@ -149,8 +149,8 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                             0, 0, flowref, dpref, 0, null, attenuation);
                         if (canUseComLink)
                         {
-                            magiComUtils.LinkStubToProduct(newStubHandle, roofCowl.Inlet.ID, roofCowl.Inlet.ID, "AXW");
-                            magiComUtils.LinkStubToProduct(newStubHandle2, roofCowl.Inlet.ID, roofCowl.Inlet.ID, "AXW");
+                            magiComUtils.LinkStubToProduct(newStubHandle, roofCowl.Inlet.ID, roofCowl.Inlet.Variant.ID, "AXW");
+                            magiComUtils.LinkStubToProduct(newStubHandle2, roofCowl.Inlet.ID, roofCowl.Inlet.Variant.ID, "AXW");
                         }
                     }
                     else
@@ -159,11 +159,11 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                             0, 0, flowref, dpref, 0, null, attenuation);
                         if (canUseComLink)
                         {
-                            magiComUtils.LinkStubToProduct(newStubHandle, roofCowl.Inlet.ID, roofCowl.Inlet.ID, "AXW");
+                            magiComUtils.LinkStubToProduct(newStubHandle, roofCowl.Inlet.ID, roofCowl.Inlet.Variant.ID, "AXW");
                         }
                     }
 
-                    if (newStubHandle != string.Empty || (cowlConnCount == 2 && newStubHandle != string.Empty && newStubHandle2 != string.Empty))
+                    if (newStubHandle != string.Empty && (cowlConnCount != 2 || newStubHandle2 != string.Empty))
                     {
                         list.Add(newStubHandle);
                         MagiProjDuctSerie currentSerie = null;
@@ -179,7 +179,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                                 {
                                     list.Add(newStubHandle2);
                                     string ductHandle2 = magiComUtils.CreateDuct(cowlHandle, outdoorCowlConnPos, newStubHandle2, inletConn2.Position, roofCowl.IncludesExhaustDevice ? roofCowl.ExhaustSystemID : roofCowl.OutdoorSystemID, -1, cowlConnData.Direction, cowlConnData.Normal,
-                                        currentSerie.ID, false, inletConn2.Width, inletConn2.Height);
+                                        currentSerie.ID, inletConn2.ShapeID == 0, inletConn2.ShapeID == 0 ? inletConn2.Diameter : inletConn2.Width, inletConn2.ShapeID == 0 ? 0 : inletConn2.Height);
                                     if (ductHandle2 != string.Empty)
                                     {
                                         list.Add(ductHandle2);
@@ -297,12 +297,12 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                         BelviLixConnectionStub outCon = outdoorConnections.Find(conn => conn.Direction.Equals(new Vector3D(0, 0, 1)));
 
                         MagiProjDuctSerie currentSerie = null;
-                        if (GetSuitableDuctSerie(inletConns[0].ShapeID, inletConns[0].Height, inletConns[0].Width, ref currentSerie))
+                        if (GetSuitableDuctSerie(inletConns[0].ShapeID, inletConns[0].ShapeID == 0 ? inletConns[0].Diameter : inletConns[0].Width, inletConns[0].Height, ref currentSerie))
                         {
                             string ductHandle = magiComUtils.CreateDuct(hoodHandle, hoodConnData.Position, exhStubHandle, exhCon.Position, roofCowl.ExhaustSystemID, -1, hoodConnData.Direction, hoodConnData.Normal,
-                                currentSerie.ID, false, exhCon.Width, exhCon.Height);
+                                currentSerie.ID, exhCon.ShapeID == 0, exhCon.ShapeID == 0 ? exhCon.Diameter : exhCon.Width, exhCon.ShapeID == 0 ? 0 : exhCon.Height);
                             string ductHandle2 = magiComUtils.CreateDuct(extraConnectionHandle, extraConnPos, outStubHandle, outCon.Position, roofCowl.OutdoorSystemID, -1, hoodConnData.Direction, hoodConnData.Normal,
-                                currentSerie.ID, false, outCon.Width, outCon.Height);
+                                currentSerie.ID, outCon.ShapeID == 0, outCon.ShapeID == 0 ? outCon.Diameter : outCon.Width, outCon.ShapeID == 0 ? 0 : outCon.Height);
                             if ((ductHandle != string.Empty) && (ductHandle2 != string.Empty))
                             {
                                 list.Add(ductHandle);

@@ -208,8 +208,9 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 JigglerUtils.Jigg(handles, ACADUtils.TransformByUCSNoInverse(new Point3D(0, 0, 0)));
                 this.qpdManager.CloseDatabase();
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                MessageBox.Show("Cannot insert device package to BelviLix project." + Environment.NewLine + e.Message, "Air device insert operation", MessageBoxButton.OK, MessageBoxImage.Hand);
                 return string.Empty;
             }
 
@@ -408,12 +409,14 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
             string recordIndex = qpd.FindRecordIDWithProductCode(silencer.ProductCodes[0].Value, silencer.Class, false);
             if (recordIndex == string.Empty)
             {
+                qpd.CloseDatabase();
                 throw new Exception("Product could not be found from database.");
             }
 
             string recordIndexVariant = qpd.FindRecordIDWithProductCode(silencer.Variants[0].ProductCodes[0].Value, silencer.Class, true);
             if (recordIndexVariant == string.Empty)
             {
+                qpd.CloseDatabase();
                 throw new Exception("Variant could not be found from database.");
             }
 
@@ -422,8 +425,10 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
             device.SetSelectedVariantId(recordIndexVariant);
             device.ID = recordIndex;
 
+            qpd.CloseDatabase();
             qpd.OpenTempDb(ref device);
             qpd.CopyAirDeviceRecords(ref device, Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location));
+            qpd.CloseDatabase();
             Application.DocumentManager.MdiActiveDocument.Editor.Command("-MAGIINSTALLNEWPRODUCT", device.QpdTempFileName, silencer.Class, recordIndex);
 
             try
@@ -648,7 +653,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                         string partSystemId = this.magiCom.GetPartAttribute<string>(screenPartHandle, "/part/system/id");
                         var partSystem = systemList.Find(system => system.ID == partSystemId);
 
-                        if (partSystem.SystemTypeID == MagiDefines.EWA_SystemType.SYST_JDShj)
+                        if (partSystem != null && partSystem.SystemTypeID == MagiDefines.EWA_SystemType.SYST_JDShj)
                         {
                             if (partSystem.PipeSystemType == PipeSystemType.PipeSystemType_Heating)
                             {
@@ -753,6 +758,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
             }
             catch (Exception)
             {
+                throw;
             }
 
             return handle;
@@ -1027,7 +1033,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
             int result = 0;
             if (airDevice.QpdMemoryStream != null)
             {
-                this.magiCom.AddDeviceToBelviLixProject(airDevice.QpdMemoryStream, airDevice.Class, selectedVariantUserCode, airDevice.ID, selectedVariantId);
+                result = this.magiCom.AddDeviceToBelviLixProject(airDevice.QpdMemoryStream, airDevice.Class, selectedVariantUserCode, airDevice.ID, selectedVariantId);
             }
             else
             {
