@@ -26,7 +26,7 @@ namespace BelviLix.Plugins.MagiCOM
                 mMc = null;
             }
 
-            CheckLoaded();
+            CheckLoaded(false);
         }
 
         public bool TrackCalls
@@ -94,13 +94,14 @@ namespace BelviLix.Plugins.MagiCOM
         {
             return mMc != null;
         }
-        private void CheckLoaded()
+        private void CheckLoaded(bool throwIfNotLoaded = true)
         {
 
             if (!IsLoaded())
             {
                 mCallTrackerStr = "BelviLix is not loaded";
-                new ApplicationException(mCallTrackerStr);
+                if (throwIfNotLoaded)
+                    throw new ApplicationException(mCallTrackerStr);
             }
         }
         public string GetLastCallString()

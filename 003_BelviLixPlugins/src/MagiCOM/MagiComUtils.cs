@@ -81,7 +81,7 @@ namespace BelviLix.Plugins.MagiCOM
             }
             else
             {
-                _return = mc.SetPartAtt(_handle, _name, _value.ToString());
+                _return = mc.SetPartAtt(_handle, _name, Convert.ToString(_value, CultureInfo.InvariantCulture));
             }
 
             return _return;
@@ -493,7 +493,7 @@ namespace BelviLix.Plugins.MagiCOM
                 }
                 else
                 {
-                    new ApplicationException("CreateConnectionStub: Unknown shape id = " + conn.ShapeID);
+                    throw new ApplicationException("CreateConnectionStub: Unknown shape id = " + conn.ShapeID);
                 }
 
                 xmlw.WriteEndElement();   // Connection
@@ -694,7 +694,7 @@ namespace BelviLix.Plugins.MagiCOM
             // connections list (Position&Normal):
             if (Connections == null || WriteConnectionStubConnections(ref xmlw, ref Connections) == 0)
             {
-                new ApplicationException("CreateConnectionStub: There are no connections.");
+                throw new ApplicationException("CreateConnectionStub: There are no connections.");
             }
 
             xmlw.WriteEndElement();   // CreateConnectionStub
@@ -1373,7 +1373,7 @@ namespace BelviLix.Plugins.MagiCOM
             if (LDCoefficient != 0)
             {
                 xmlw.WriteStartElement("Bend");
-                xmlw.WriteElementString("LDCoefficient", LDCoefficient.ToString());
+                xmlw.WriteElementString("LDCoefficient", LDCoefficient.ToString(CultureInfo.InvariantCulture));
                 xmlw.WriteEndElement();   // Bend
             }
 
@@ -1505,7 +1505,7 @@ namespace BelviLix.Plugins.MagiCOM
             if (LDCoefficient != 0)
             {
                 xmlw.WriteStartElement("Bend");
-                xmlw.WriteElementString("LDCoefficient", LDCoefficient.ToString());
+                xmlw.WriteElementString("LDCoefficient", LDCoefficient.ToString(CultureInfo.InvariantCulture));
                 xmlw.WriteEndElement();   // Bend
             }
 
@@ -1858,6 +1858,7 @@ namespace BelviLix.Plugins.MagiCOM
 
             xmlw.WriteElementString("Usercode", UserCode);
             xmlw.WriteElementString("Productfamilykey", ProductFamilyKey);
+            xmlw.WriteElementString("Productkey", ProductKey);
 
             xmlw.WriteStartElement("Part");
 
@@ -2121,12 +2122,12 @@ namespace BelviLix.Plugins.MagiCOM
     
     public bool GetPartCustomExtents(string PartHandle, ref Point3D ext_min, ref Point3D ext_max)
     {
-        Point3D nanPoint = new Point3D();
+        Point3D nanPoint = new Point3D(double.NaN, double.NaN, double.NaN);
 
         ext_min = this.GetPartAttribute<Point3D>(PartHandle, "/Part/Custom/ExtentsMin", nanPoint);
         ext_max = this.GetPartAttribute<Point3D>(PartHandle, "/Part/Custom/ExtentsMax", nanPoint);
 
-        return ext_min != nanPoint && ext_max != nanPoint;
+        return !ext_min.Equals(nanPoint) && !ext_max.Equals(nanPoint);
     }
 
    [SuppressMessage("StyleCop.CSharp.DocumentationRules", "SA1650:ElementDocumentationMustBeSpelledCorrectly", Justification = "Reviewed.")]
@@ -2178,13 +2179,13 @@ namespace BelviLix.Plugins.MagiCOM
             StringBuilder sb = new StringBuilder();
             XmlWriter xmlw = XmlWriter.Create(sb);
 
-            string x1str = x1.ToString();
-            string y1str = y1.ToString();
-            string z1str = z1.ToString();
+            string x1str = x1.ToString(CultureInfo.InvariantCulture);
+            string y1str = y1.ToString(CultureInfo.InvariantCulture);
+            string z1str = z1.ToString(CultureInfo.InvariantCulture);
 
-            string x2str = x2.ToString();
-            string y2str = y2.ToString();
-            string z2str = z2.ToString();
+            string x2str = x2.ToString(CultureInfo.InvariantCulture);
+            string y2str = y2.ToString(CultureInfo.InvariantCulture);
+            string z2str = z2.ToString(CultureInfo.InvariantCulture);
 
             xmlw.WriteStartElement("SelectPart");
             xmlw.WriteElementString("Method", " SSGET ");
@@ -2253,7 +2254,7 @@ namespace BelviLix.Plugins.MagiCOM
                     first = false;
                 }
 
-                polypoints += point.X.ToString() + " " + point.Y.ToString();
+                polypoints += point.X.ToString(CultureInfo.InvariantCulture) + " " + point.Y.ToString(CultureInfo.InvariantCulture);
             }
 
             xmlw.WriteValue(polypoints);
@@ -2385,7 +2386,7 @@ namespace BelviLix.Plugins.MagiCOM
 
         public void DisablePagiCADProjectFileAccessChecks()
         {
-            this.SetPartAttribute(string.Empty, "/dwg/flag/noPrjFileAccessCheck", 0);
+            this.SetPartAttribute(string.Empty, "/dwg/flag/noPrjFileAccessCheck", 1);
         }
 
         public int AddDeviceToBelviLixProject(
@@ -2736,7 +2737,7 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
             {
                 if (this.GetPartAttribute<string>(string.Empty, "/Project/QPDClass[" + ClassName + "]/Part[" + i.ToString() + "]/ProductKey") == ProductKey)
                 {
-                    if (!string.IsNullOrEmpty(Manufacturer) || this.GetPartAttribute<string>(string.Empty, "/Project/QPDClass[" + ClassName + "]/Part[" + i.ToString() + "]/manufacturer") == Manufacturer)
+                    if (string.IsNullOrEmpty(Manufacturer) || this.GetPartAttribute<string>(string.Empty, "/Project/QPDClass[" + ClassName + "]/Part[" + i.ToString() + "]/manufacturer") == Manufacturer)
                     {
                         if (string.IsNullOrEmpty(ProductSizeKey))
                         {
@@ -2789,7 +2790,7 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
                 this.SetPartAttribute(stubHandle, "/Part/ProductKey", variantID);
         }
 
-        public int FindDuctSeriesInBelviLixProject(string seriesName, string seriesUserCode)
+        public string FindDuctSeriesInBelviLixProject(string seriesName, string seriesUserCode)
         {
             int seriesCount = this.GetPartAttribute<int>(null, "count(/project/ductwork/ductserie)");
 
@@ -2800,11 +2801,11 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
 
                 if ((name == seriesName) && (userCode == seriesUserCode))
                 {
-                    return this.GetPartAttribute<int>(null, "/project/ductwork/ductserie[" + i.ToString() + "]/id");
+                    return this.GetPartAttribute<string>(null, "/project/ductwork/ductserie[" + i.ToString() + "]/id");
                 }
             }
 
-            return -1;
+            return null;
         }
 
         public void GetVentilationFlowUnitAndLabel(out string unit, out string label)
@@ -2859,7 +2860,7 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
             {
                 if (this.BinVariableSetData(qbase_bin_var_id, qbase_stream) != 0)
                 {
-                    new ArgumentException("Can't set qbase_stream data to binary variable " + mc.GetLastCallString());
+                    throw new ArgumentException("Can't set qbase_stream data to binary variable " + mc.GetLastCallString());
                 }
             }
 
@@ -2868,7 +2869,7 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
             {
                 if (this.BinVariableSetData(symbol_gm_model_bin_var_id, symbol_gm_model_stream) != 0)
                 {
-                    new ArgumentException("Can't set symbol_gm_model_stream data to binary variable " + mc.GetLastCallString());
+                    throw new ArgumentException("Can't set symbol_gm_model_stream data to binary variable " + mc.GetLastCallString());
                 }
             }
 
@@ -2982,7 +2983,7 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
             {
                 if (this.BinVariableSetData(qbase_bin_var_id, qbase_stream) != 0)
                 {
-                    new ArgumentException("Can't set qbase_stream data to binary variable " + mc.GetLastCallString());
+                    throw new ArgumentException("Can't set qbase_stream data to binary variable " + mc.GetLastCallString());
                 }
             }
 

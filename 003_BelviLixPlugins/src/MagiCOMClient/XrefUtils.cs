@@ -105,23 +105,29 @@ namespace BelviLix.Plugins.MagiCOMClient
 
                     // UPDATES THE CURRENT DOCUMENT VARIABLE
                     Document curDoc = docCollection.CurrentDocument;
-                    using (curDoc.LockDocument())
+                    try
                     {
+                        using (curDoc.LockDocument())
+                        {
 
-                        // PERFORM USE OF CURRENT DOCUMENT
-                        result = readObjectsFromXref.DynamicInvoke(new object[] { args });
+                            // PERFORM USE OF CURRENT DOCUMENT
+                            result = readObjectsFromXref.DynamicInvoke(new object[] { args });
+                        }
                     }
-                    if (fileOpen == true)
+                    finally
                     {
-                        // Close it
-                        curDoc.CloseAndDiscard();
-                    }
-                    else
-                    {
-                        // set back current
-                        docCollection.CurrentDocument = current;
-                        docCollection.MdiActiveDocument = current;
+                        if (fileOpen == true)
+                        {
+                            // Close it
+                            curDoc.CloseAndDiscard();
+                        }
+                        else
+                        {
+                            // set back current
+                            docCollection.CurrentDocument = current;
+                            docCollection.MdiActiveDocument = current;
 
+                        }
                     }
 
                 }
