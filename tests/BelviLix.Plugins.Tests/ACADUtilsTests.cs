@@ -70,6 +70,23 @@ namespace BelviLix.Plugins.Tests
         }
 
         [Fact]
+        public void InstalledObjectHandlesOfAnEmptyModelSpaceAreAllItsObjects()
+        {
+            ObjectId last = ACADUtils.GetLastObjectId();
+            var added = new List<string> { AddLine(1), AddLine(2) };
+
+            Assert.Equal(added, ACADUtils.GetInstalledObjectHandles(last));
+        }
+
+        [Fact]
+        public void SeveralPreselectedObjectsAreNoSingleSelection()
+        {
+            Document.Editor.Responses.Enqueue(new[] { ACADUtils.GetObjectId(AddLine(1)), ACADUtils.GetObjectId(AddLine(2)) });
+
+            Assert.False(ACADUtils.SingleObjectSelected(out string handle));
+        }
+
+        [Fact]
         public void VersionsMapToAutoCADYears()
         {
             Assert.Equal(2022, ACADUtils.VersionToAutoCADYear(24, 1));

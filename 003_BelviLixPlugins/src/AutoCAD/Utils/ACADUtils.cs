@@ -216,6 +216,8 @@ namespace BelviLix.Plugins.AutoCAD.Utils
 
                 pPtOpts.Message = "\n" + text;
                 pPtRes = acad_doc.Editor.GetPoint(pPtOpts);
+                if (pPtRes.Status != PromptStatus.OK)
+                    throw new OperationCanceledException("No point picked: " + pPtRes.Status);
 
                 Point3d clickedPoint = pPtRes.Value;
 
@@ -223,7 +225,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             }
             catch (System.Exception ex)
             {
-                new ApplicationException(ex.Message);
+                throw new ApplicationException(ex.Message);
             }
 
             return new System.Windows.Media.Media3D.Point3D(0, 0, 0);
@@ -328,6 +330,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             catch (System.Exception ex)
             {
                 new ApplicationException(ex.Message);
+                result = false;
             }
             doc.Editor.PointMonitor -= new PointMonitorEventHandler(Editor_PointMonitor);
 
@@ -401,6 +404,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                         {
                             transaction_get_database.Abort();
                             new ApplicationException(e2.Message);
+                            retVal = SelectObjectsRetVal.Error;
                         }
 
                     }
@@ -428,7 +432,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                     if (ids.Length == 1)
                         handle = ids.First().Handle.ToString();
 
-                    return true;
+                    return ids.Length == 1;
                 }
             }
             catch
@@ -455,7 +459,6 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                     {
                         try
                         {
-                            doc.LockDocument();
                             BlockTable bt = t.GetObject(doc.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
                             BlockTableRecord btr = t.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
                             var polyline = new Line(new Point3d(startPoint.X, startPoint.Y, startPoint.Z), new Point3d(endPoint.X, endPoint.Y, endPoint.Z));
@@ -726,7 +729,6 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                     {
                         try
                         {
-                            doc.LockDocument();
                             Entity ent = t.GetObject(oid, OpenMode.ForWrite) as Entity;
                             ent.Erase();
                             t.Commit();
@@ -1251,7 +1253,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                     return block_reference_list;
                 }
                 BlockTableRecordEnumerator btre_enumerator = bt_rec.GetEnumerator();
-                bool start_to_add_bikit = false;
+                bool start_to_add_bikit = lastObjectId.IsNull;
                 while (btre_enumerator.MoveNext())
                 {
                     ObjectId oid = btre_enumerator.Current;

@@ -99,6 +99,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
 									jig.TransformEntities();
 
 									tr.Commit();
+									tr.Dispose();
 								}
 							}
 							else if (pr.Status == PromptStatus.Keyword)
@@ -111,6 +112,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
 								{
 									jig.TransformEntities();
 									tr.Commit();
+									tr.Dispose();
 									reAttachEntities = true;
 								}
 							}
@@ -154,6 +156,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
 							tr.Abort();
 							result = JigglingResult.JigglingResultCancelled;
 							System.Windows.MessageBox.Show(e.Message);
+							break;
 						}
 					}
 					while (!(jig.IsPositionSelected && jig.IsRotationSelected));
@@ -174,7 +177,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
 
         /// <summary>
         /// Sends two Escape characters to the active document's command line to end a pending Jigg
-        /// drag, and does nothing when no Jigg is running.
+        /// drag, once per Jigg, and does nothing when no Jigg is running.
         /// </summary>
         public static void CancelJiggling()
         {
@@ -184,6 +187,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                 if (cancelCalled == false)
                 {
                     doc.SendStringToExecute("\x1b\x1b", false, false, false);
+                    cancelCalled = true;
                 }
             }
         }
