@@ -91,11 +91,11 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         /// <returns>KnowTypes</returns>
         public static new List<Type> GetKnownTypes()
         {
-            List<Type> knowTypes = PluginAhu.GetKnownTypes();
-            knowTypes.Add(typeof(BaseBelviLixAhu));
-            knowTypes.Add(typeof(AutoCADAhuConnection));
-            knowTypes.Add(typeof(BelviLixAhuConnection));
-            return knowTypes;
+            List<Type> knownTypes = PluginAhu.GetKnownTypes();
+            knownTypes.Add(typeof(BaseBelviLixAhu));
+            knownTypes.Add(typeof(AutoCADAhuConnection));
+            knownTypes.Add(typeof(BelviLixAhuConnection));
+            return knownTypes;
 
 
         }
@@ -136,13 +136,13 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         /// <summary>
         /// Sets a height (z) position of an AHU.
         /// </summary>
-        /// <param name="newHeightPostion">A new height position</param>
+        /// <param name="newHeightPosition">A new height position</param>
         /// <returns>True if a height was set, false otherwise</returns>
-        public bool SetHeightPosition(double newHeightPostion)
+        public bool SetHeightPosition(double newHeightPosition)
         {
             // The location must be set after the new ACAD custom object is created because
             // animated linear dimensions gets moved incorrectly.
-            Position = new Point3D(Position.X, Position.Y, newHeightPostion);
+            Position = new Point3D(Position.X, Position.Y, newHeightPosition);
             return true;
         }
 
@@ -174,12 +174,12 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             {
                 baseAhu.UpdateAction = UpdateActions.Replace;
                 baseAhu.Selected = false;
-                bool instalationStatus = baseAhu.InstallToDrw(false, false);
-                if (instalationStatus)
+                bool installationStatus = baseAhu.InstallToDrw(false, false);
+                if (installationStatus)
                 {
                     baseAhu.SaveAhu();
                 }
-                return instalationStatus;
+                return installationStatus;
             }
 
             return false;
@@ -284,7 +284,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
             MagiComUtils magiComUtils = MagiComUtils.GetMagiComUtilsInstance();
 
-            AcadHandlesList connectionStubCreatedStatus = new AcadHandlesList();
+            AcadHandlesList createdConnectionStubs = new AcadHandlesList();
 
             SetHeightPosition(InstallationHeight_mm);
 
@@ -410,7 +410,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                                                                                         connection.SoundGeneration_dB, connection.SoundAttenuation_dB,
                                                                                         TypeConversion.ConvertCollectionToCollectionOf<BelviLixAhuConnection, IBelviLixConnectionStub>(multipleConnectionOrCircuitConnections));
 
-                            connectionStubCreatedStatus.Add(connectionHandle);
+                            createdConnectionStubs.Add(connectionHandle);
                             connection.Handle = connectionHandle;
 
                             // Set air flow limits for duct connection
@@ -449,7 +449,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                             catch (Exception) { }
                         }
 
-                        connectionStubCreatedStatus.Add(connectionHandle);
+                        createdConnectionStubs.Add(connectionHandle);
 
                         // For now, when n-branch is used only two connectios are allowed
                         multipleConnectionOrCircuitConnections[0].Handle = connectionHandle;
@@ -481,7 +481,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                             firstConnection.SoundAttenuation_dB,
                             TypeConversion.ConvertCollectionToCollectionOf<BelviLixAhuConnection, IBelviLixConnectionStub>(multipleConnectionOrCircuitConnections));
 
-                        connectionStubCreatedStatus.Add(connectionHandle);
+                        createdConnectionStubs.Add(connectionHandle);
 
                         firstConnection.Handle = connectionHandle;
                     }
@@ -491,7 +491,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             }
 
 
-            magiComUtils.CreateProductPackage(Handle, connectionStubCreatedStatus, "All", "Hide", "Main", string.Empty);
+            magiComUtils.CreateProductPackage(Handle, createdConnectionStubs, "All", "Hide", "Main", string.Empty);
 
 
             return AcadHandlesList.IsRealAcadHandle(Handle);

@@ -27,10 +27,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         /// <returns>KnowTypes</returns>
         public new static List<Type> GetKnownTypes()
         {
-            List<Type> knowTypes = BaseBelviLixAhu.GetKnownTypes();
-            knowTypes.Add(typeof(BelviLixAhu));
-            knowTypes.Add(typeof(BelviLixAhuComponent));
-            return knowTypes;
+            List<Type> knownTypes = BaseBelviLixAhu.GetKnownTypes();
+            knownTypes.Add(typeof(BelviLixAhu));
+            knownTypes.Add(typeof(BelviLixAhuComponent));
+            return knownTypes;
         }
 
 
@@ -54,7 +54,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             }
             else
             {
-                MagiPartType = $"BelviLix Air Handling Unit";
+                MagiPartType = "BelviLix Air Handling Unit";
             }
         }
 
@@ -153,10 +153,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         {
             for (int i = Childs.Count - 1; i >= 0; i--)
             {
-                var childc = (BelviLixAhuComponent)Childs[i];
-                if ((onlyManualUpdated && childc.UpdateAction == UpdateActions.ManuallyUpdate) || !onlyManualUpdated)
+                var child = (BelviLixAhuComponent)Childs[i];
+                if ((onlyManualUpdated && child.UpdateAction == UpdateActions.ManuallyUpdate) || !onlyManualUpdated)
                 {
-                    if (childc.Remove())
+                    if (child.Remove())
                     {
                         Childs.RemoveAt(i);
                     }

@@ -28,12 +28,12 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         /// </summary>
         protected override bool InstallToDrw(bool move, bool convertUCS = true)
         {
-            string customer = string.Empty;
+            string applicationName = string.Empty;
             if (this.CustomerData != null)
-                customer = this.CustomerData.ApplicationName;
+                applicationName = this.CustomerData.ApplicationName;
 
-            string blockName = this.CreateACADBlockFromDXF(customer);
-            if (blockName == string.Empty)
+            string blockHandle = this.CreateACADBlockFromDXF(applicationName);
+            if (blockHandle == string.Empty)
             {
                 return false;
             }
@@ -76,7 +76,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             else
             {
                 string ahuAttributes = this.GetAhu();
-                return InstallToPureAutoCAD(blockName, ahuAttributes);
+                return InstallToPureAutoCAD(blockHandle, ahuAttributes);
             }
             return false;
         }
@@ -143,10 +143,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                 Point3D connectionPoint2 = valneRaUtils.GetPartAttribute<Point3D>(connectionHandle2, "/part/connection[1]/position/wcs");
 
                 string idSeries = valneRaUtils.GetPartAttribute<string>(jointPartDuct, "/part/serie/id");
-                string closerDuctInHand1 = this.FindCloserDuct(valneRaUtils, connectionPoint1, jointPartHandle, jointPartHandle2);
-                CreateDuct(valneRaUtils, ((BelviLixAhuConnection)this.Connections[0]), connectionHandle1, connectionPoint1, closerDuctInHand1, connectionNormal1, idSeries);
-                string closerDuctInHand2 = this.FindCloserDuct(valneRaUtils, connectionPoint2, jointPartHandle, jointPartHandle2);
-                CreateDuct(valneRaUtils, ((BelviLixAhuConnection)this.Connections[1]), connectionHandle2, connectionPoint2, closerDuctInHand2, connectionNormal1, idSeries);
+                string closerDuctHandle1 = this.FindCloserDuct(valneRaUtils, connectionPoint1, jointPartHandle, jointPartHandle2);
+                CreateDuct(valneRaUtils, ((BelviLixAhuConnection)this.Connections[0]), connectionHandle1, connectionPoint1, closerDuctHandle1, connectionNormal1, idSeries);
+                string closerDuctHandle2 = this.FindCloserDuct(valneRaUtils, connectionPoint2, jointPartHandle, jointPartHandle2);
+                CreateDuct(valneRaUtils, ((BelviLixAhuConnection)this.Connections[1]), connectionHandle2, connectionPoint2, closerDuctHandle2, connectionNormal1, idSeries);
 
                 EraseJointParts(jointPartHandle, jointPartHandle2);
                 insertedToDuct = true;
@@ -455,8 +455,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
         private string FindDuctToConnect(Point3D pos1, Point3D pos2)
         {
-            string foundDucts = string.Empty;
-            foundDucts = MagiComUtils.GetMagiComUtilsInstance().SelectPart(
+            string foundDucts = MagiComUtils.GetMagiComUtilsInstance().SelectPart(
                 pos1.X, pos1.Y, pos1.Z,
                 pos2.X, pos2.Y, pos2.Z, "");
 

@@ -21,7 +21,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             SystemID = valneRaUtils.GetPartAttribute<String>(Handle, "/part/system/id");
             Name = String.Format("{0} \"{1}\"", valneRaUtils.GetPartAttribute<String>(Handle, "/part/system/UserCode"),
                 valneRaUtils.GetPartAttribute<String>(Handle, "/part/system/Name"));
-            bool temp = valneRaUtils.LogErrors;
+            bool previousLogErrors = valneRaUtils.LogErrors;
             valneRaUtils.LogErrors = false;
             double airFlow = 0;
             if (valneRaUtils.IsPartOfType(Handle, "EWAPART_UNTYPEDFITTING"))
@@ -40,7 +40,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                         catch (Exception)
                         {
                             airFlow = 0;
-                            valneRaUtils.LogErrors = temp;
+                            valneRaUtils.LogErrors = previousLogErrors;
                             throw new ApplicationException("The selected unit is connected to ductwork which is not calculated or ductwork's calculated pressure drop is zero.");
                         }
                         if (airFlow != 0)
@@ -59,7 +59,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             {
                 Dp_Pa = airFlow;
             }
-            valneRaUtils.LogErrors = temp;
+            valneRaUtils.LogErrors = previousLogErrors;
         }
 
         public void WriteConnectionStubDuctData()
@@ -120,7 +120,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         {
             get
             { 
-                return (this.IsCircular() ? 0 : 1); 
+                return (this.IsCircular() ? (int)MagiDefines.EWA_DuctShapeID.CIRCULAR : (int)MagiDefines.EWA_DuctShapeID.RECTANGULAR); 
             }
         }
 
