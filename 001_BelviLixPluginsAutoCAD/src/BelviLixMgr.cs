@@ -53,7 +53,7 @@ namespace BelviLix.Plugins.AutoCAD
               belviLixAhu.ReadChildComponents();
               selectedAhu = belviLixAhu;
             }
-            if (belviLixAhu.IsComponent & only_unit)
+            if (belviLixAhu.IsComponent && only_unit)
               selectedAhu = null;
             if (selectedAhu != null)
             {
@@ -162,7 +162,7 @@ namespace BelviLix.Plugins.AutoCAD
       if (magiComUtilsInstance.IsBelviLixLoaded(20130400))
       {
         belviLixProjectSystemList = magiComUtilsInstance.GetSystems("ductwork");
-        belviLixProjectSystemList.AddRange((IEnumerable<BelviLixProjectSystem>) magiComUtilsInstance.GetSystems("Heating"));
+        belviLixProjectSystemList.AddRange(magiComUtilsInstance.GetSystems("Heating"));
       }
       return belviLixProjectSystemList;
     }
@@ -385,23 +385,23 @@ namespace BelviLix.Plugins.AutoCAD
               bendFound = true;
               if (isRectangular)
                 shape = DeviceShape.RectangularBend;
-              width = (double) utilsInstance.GetPartAttribute<int>(handle, "/Part/Connection[0]/DuctSize/Width", 0);
-              height = (double) utilsInstance.GetPartAttribute<int>(handle, "/Part/Connection[0]/DuctSize/Height", 0);
+              width = utilsInstance.GetPartAttribute<int>(handle, "/Part/Connection[0]/DuctSize/Width", 0);
+              height = utilsInstance.GetPartAttribute<int>(handle, "/Part/Connection[0]/DuctSize/Height", 0);
             }
             else
             {
-              if (!(className == "MAGIPathwaySegment") || !utilsInstance.IsPartOfType(handle, "EWAPART_DUCT"))
+              if (className != "MAGIPathwaySegment" || !utilsInstance.IsPartOfType(handle, "EWAPART_DUCT"))
                 continue;
               ductFound = true;
               if (isRectangular)
                 shape = DeviceShape.RectangularDuct;
               else
                 shape = DeviceShape.RoundDuct;
-              width = (double) utilsInstance.GetPartAttribute<int>(handle, "/Part/Width", 0);
-              height = (double) utilsInstance.GetPartAttribute<int>(handle, "/Part/Height", 0);
+              width = utilsInstance.GetPartAttribute<int>(handle, "/Part/Width", 0);
+              height = utilsInstance.GetPartAttribute<int>(handle, "/Part/Height", 0);
             }
-            diameter = (double) utilsInstance.GetPartAttribute<int>(handle, "/Part/Diameter", 0);
-            straightOrBendFound = bendFound | ductFound;
+            diameter = utilsInstance.GetPartAttribute<int>(handle, "/Part/Diameter", 0);
+            straightOrBendFound = bendFound || ductFound;
             try
             {
               airFlow_ls = utilsInstance.GetPartAttribute<double>(handle, "/Part/qv_SizingFlow/ls", 0.0);

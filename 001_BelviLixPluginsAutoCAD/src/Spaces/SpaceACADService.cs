@@ -137,7 +137,7 @@ namespace BelviLix.Plugins.AutoCAD.Spaces
                 }
                 else if ((airDevice is FlowDamper) || (airDevice is FireDamper))
                 {
-                    ObjectId oldestObjectId = ACADUtils.GetLastObjectId();
+                    ObjectId lastObjectId = ACADUtils.GetLastObjectId();
 
                     var deviceInstance = (AirDeviceInstance)productInstance;
                     if (airDevice is FlowDamper)
@@ -150,7 +150,7 @@ namespace BelviLix.Plugins.AutoCAD.Spaces
                         airDeviceString = XmlSerializeUtils.SerializeObject(airDevice as FireDamper);
                         ed.Command("FIREDAMPERX", airDevice.ID, deviceInstance.UserCode);
                     }
-                    handle = ventService.GetHandleOfInsertedProduct(oldestObjectId, airDevice, deviceInstance.UserCode);
+                    handle = ventService.GetHandleOfInsertedProduct(lastObjectId, airDevice, deviceInstance.UserCode);
                 }
                 else
                 {
@@ -163,7 +163,7 @@ namespace BelviLix.Plugins.AutoCAD.Spaces
                         deviceInstance.Position,
                         new Vector3D(deviceInstance.Direction.X, deviceInstance.Direction.Y, deviceInstance.Direction.Z),
                         new Vector3D(deviceInstance.Normal.X, deviceInstance.Normal.Y, deviceInstance.Normal.Z),
-                        ((AirDeviceInstance)productInstance).AirFlow, -1, -1);
+                        deviceInstance.AirFlow, -1, -1);
                     airDeviceString = XmlSerializeUtils.SerializeObject(airDevice);
                 }
                 if (!string.IsNullOrEmpty(handle))
@@ -467,8 +467,8 @@ namespace BelviLix.Plugins.AutoCAD.Spaces
             {
                 var productInstance = default(ProductInstance);
 
-                var space = project.AirDevices.Find(airDevice => airDevice.ID == device.ID);
-                if (space == null)
+                var existingDevice = project.AirDevices.Find(airDevice => airDevice.ID == device.ID);
+                if (existingDevice == null)
                 {
                     project.AirDevices.Add(device);
                     productInstance = CreateProductInstance(handle, device, device.Variants[0]);
@@ -476,9 +476,9 @@ namespace BelviLix.Plugins.AutoCAD.Spaces
                 else
                 {
                     AirDeviceVariant newVariant = device.Variants[0];
-                    if (!space.Variants.Exists(variant => variant.ID == newVariant.ID))
+                    if (!existingDevice.Variants.Exists(variant => variant.ID == newVariant.ID))
                     {
-                        space.Variants.Add(newVariant);
+                        existingDevice.Variants.Add(newVariant);
                     }
                     productInstance = CreateProductInstance(handle, device, newVariant);
                 }

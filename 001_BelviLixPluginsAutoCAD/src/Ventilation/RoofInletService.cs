@@ -50,8 +50,8 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
 
             if (qpdManager.FetchEqualRec(AirDeviceGeomTable, roofCowl.Inlet.Variant.ID))
             {
-                string inletConnecionIndexes = qpdManager.GetStringAttribute(AirDeviceConnectionListAttribute);
-                inletConns = ventilationService.GetPartConnections(ref geomStream, inletConnecionIndexes, roofCowl.Devices[0].Class, 100, 799);
+                string inletConnectionIndexes = qpdManager.GetStringAttribute(AirDeviceConnectionListAttribute);
+                inletConns = ventilationService.GetPartConnections(ref geomStream, inletConnectionIndexes, roofCowl.Devices[0].Class, 100, 799);
 
                 DpCurve dpCurve = qpdManager.GetDpCurveAttribute();
                 Point3D cowlConnPos = magiComUtils.GetPartAttribute<Point3D>(cowlHandle, "/part/position/wcs");
@@ -67,7 +67,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 if (acadInletHandle != string.Empty)
                 {
                     list.Add(acadInletHandle);
-                    magiComUtils.SetGeometryForCustomObject_QModel(acadInletHandle, geomStream, inletConnecionIndexes);
+                    magiComUtils.SetGeometryForCustomObject_QModel(acadInletHandle, geomStream, inletConnectionIndexes);
 
                     Vector3D inletConnDirDrw = ACADUtils.TransformByUCS(magiComUtils.GetPartAttribute<Vector3D>(acadInletHandle, "/part/direction/wcs"));
                     BelviLixConnectionStub inletConn = new BelviLixConnectionStub();
@@ -131,11 +131,11 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                     }
                     List<double> attenuation = qpdManager.GetAttenuationAttribute();
                     string systemId = roofCowl.IncludesExhaustDevice ? roofCowl.ExhaustSystemID : roofCowl.OutdoorSystemID;
-                    int CC = roofCowl.IncludesExhaustDevice ? (int)MagiDefines.EWA_SystemType.SYS_EXA : (int)MagiDefines.EWA_SystemType.SYS_OUT;
+                    int systemTypeId = roofCowl.IncludesExhaustDevice ? (int)MagiDefines.EWA_SystemType.SYS_EXA : (int)MagiDefines.EWA_SystemType.SYS_OUT;
                     string newStubHandle = string.Empty;
                     string newStubHandle2 = string.Empty;
                     var version = magiComUtils.GetVersion();
-                    bool canUseComLink = version < ComLinkMinimumVersion ? false : true;
+                    bool canUseComLink = version >= ComLinkMinimumVersion;
 
                     if (canUseComLink)
                     {
@@ -143,9 +143,9 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                     }
                     if (cowlConnCount == 2)
                     {
-                        newStubHandle = magiComUtils.CreateConnectionStub("Component", acadInletHandle, connectionA, Convert.ToInt32(systemId), CC, string.Empty,
+                        newStubHandle = magiComUtils.CreateConnectionStub("Component", acadInletHandle, connectionA, Convert.ToInt32(systemId), systemTypeId, string.Empty,
                             0, 0, flowref, dpref, 0, null, attenuation);
-                        newStubHandle2 = magiComUtils.CreateConnectionStub("Component", acadInletHandle, connectionB, Convert.ToInt32(systemId), CC, string.Empty,
+                        newStubHandle2 = magiComUtils.CreateConnectionStub("Component", acadInletHandle, connectionB, Convert.ToInt32(systemId), systemTypeId, string.Empty,
                             0, 0, flowref, dpref, 0, null, attenuation);
                         if (canUseComLink)
                         {
@@ -155,7 +155,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                     }
                     else
                     {
-                        newStubHandle = magiComUtils.CreateConnectionStub("Component", acadInletHandle, inletConns, Convert.ToInt32(systemId), CC, string.Empty,
+                        newStubHandle = magiComUtils.CreateConnectionStub("Component", acadInletHandle, inletConns, Convert.ToInt32(systemId), systemTypeId, string.Empty,
                             0, 0, flowref, dpref, 0, null, attenuation);
                         if (canUseComLink)
                         {
@@ -270,7 +270,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                     int outdoorId = Convert.ToInt32(roofCowl.OutdoorSystemID);
 
                     var version = magiComUtils.GetVersion();
-                    bool canUseComLink = version < ComLinkMinimumVersion ? false : true;
+                    bool canUseComLink = version >= ComLinkMinimumVersion;
 
                     if (canUseComLink)
                     {
@@ -324,7 +324,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
             string message = string.Empty;
             bool append = false;
 
-            serie = ventilationService.GetFirsMatchingtDuctSerie(ref message, ref append, shapeId, widthOrDiameter, height);
+            serie = ventilationService.GetFirstMatchingDuctSerie(ref message, ref append, shapeId, widthOrDiameter, height);
 
             if (serie == null)
             {

@@ -305,11 +305,11 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 string supplierArticleNumber = this.magiCom.GetPartAttribute<string>(handle, "/part/productkey");
                 if (this.ConnectionModule == null)
                 {
-                    MessageBox.Show($"Connection module object is null.", CustomerData.CustomerSpecificData.ApplicationName);
+                    MessageBox.Show("Connection module object is null.", CustomerData.CustomerSpecificData.ApplicationName);
                     return null;
                 }
 
-                string manufacturerArticleNumber = this.ConnectionModule.CloudGetManufacturerArticleNumber(supplierArticleNumber, (int)deviceClassId);
+                string manufacturerArticleNumber = this.ConnectionModule.CloudGetManufacturerArticleNumber(supplierArticleNumber, deviceClassId);
                 if (string.IsNullOrEmpty(manufacturerArticleNumber))
                 {
                     return null;
@@ -352,7 +352,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                     device.ID = this.magiCom.GetPartAttribute<string>(handle, "/Part/Serie/ID");
 
                     device.ManufArticleNumber = manufacturerArticleNumber;
-                    string productCode = this.magiCom.GetPartAttribute<string>(handle, $"/part/product/productcode");
+                    string productCode = this.magiCom.GetPartAttribute<string>(handle, "/part/product/productcode");
                     device.ProductCodes = new List<ProductCode>();
                     device.ProductCodes.Add(new ProductCode
                     {
@@ -366,7 +366,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                     // ID is product key, which is needed to get correct variant from package.
                     variant.ID = this.magiCom.GetPartAttribute<string>(handle, "/part/productkey");
 
-                    string productCodeSF = this.magiCom.GetPartAttribute<string>(handle, $"/part/productcode");
+                    string productCodeSF = this.magiCom.GetPartAttribute<string>(handle, "/part/productcode");
                     variant.ProductCodes = new List<ProductCode>();
                     variant.ProductCodes.Add(new ProductCode
                     {
@@ -557,7 +557,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
         /// <param name="dim1">Dim1 of the duct</param>
         /// <param name="dim2">Dim2 of the duct</param>
         /// <returns></returns>
-        public MagiProjDuctSerie GetFirsMatchingtDuctSerie(ref string errMsg, ref bool sizeMissing, int shapeID, double dim1, double dim2 = 0)
+        public MagiProjDuctSerie GetFirstMatchingDuctSerie(ref string errMsg, ref bool sizeMissing, int shapeID, double dim1, double dim2 = 0)
         {
             var serieList = magiCom.GetDuctSeries();
             errMsg = string.Empty;
@@ -607,11 +607,11 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
 
             if (shapeID == 1)
             {
-                errMsg = string.Format("Could not find rectangular duct serie.");
+                errMsg = "Could not find rectangular duct serie.";
             }
             else
             {
-                errMsg = string.Format("Could not find circular duct serie.");
+                errMsg = "Could not find circular duct serie.";
             }
 
             return null;
@@ -641,14 +641,14 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 ClimateBeamVariant beamVariant = instanceVariant as ClimateBeamVariant;
                 if (beamVariant != null)
                 {
-                    AcadHandlesList listToBeDeleted = this.magiCom.GetPackagePartList(handle);
+                    AcadHandlesList packagePartHandles = this.magiCom.GetPackagePartList(handle);
 
                     // Get systems
                     List<BelviLixProjectSystem> systemList = this.magiCom.GetVentilationSystems();
                     systemList.AddRange(this.magiCom.GetCoolingAndHeatingSystems());
 
                     // Go trough parts laying underneath the package.
-                    foreach (var screenPartHandle in listToBeDeleted)
+                    foreach (var screenPartHandle in packagePartHandles)
                     {
                         string partSystemId = this.magiCom.GetPartAttribute<string>(screenPartHandle, "/part/system/id");
                         var partSystem = systemList.Find(system => system.ID == partSystemId);
@@ -774,25 +774,23 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
         /// <returns>Handle of newly created exhaust part.</returns>
         private string CreateCombinationDevice(AirDevicePackage devicePackage, CustomerData customerData, ref AcadHandlesList list, ref string variantCode)
         {
-            string handle = null;
-
             AirDevice exhsDevice = devicePackage.Devices.Find(device => device.Class == "dExhaustType");
-            handle = this.CreateAirDevice(devicePackage, exhsDevice, customerData, ref variantCode, customerData.QPDExcludeApplicationValue);
+            string handle = this.CreateAirDevice(devicePackage, exhsDevice, customerData, ref variantCode, customerData.QPDExcludeApplicationValue);
             list.Add(handle);
 
-            AirDevice oudoorDevice = devicePackage.Devices.Find(device => device.Class == "dOutdoorType");
-            string devProductCode = oudoorDevice.GetAirDeviceProductCodeAll();
-            string devVariantProductCode = oudoorDevice.Variants[0].GetAirDeviceProductCodeAll();
+            AirDevice outdoorDevice = devicePackage.Devices.Find(device => device.Class == "dOutdoorType");
+            string devProductCode = outdoorDevice.GetAirDeviceProductCodeAll();
+            string devVariantProductCode = outdoorDevice.Variants[0].GetAirDeviceProductCodeAll();
             variantCode = exhsDevice.Variants[0].GetAirDeviceProductCodeAll();
 
-            oudoorDevice.ID = this.qpdManager.FindRecordIDWithProductCode(
+            outdoorDevice.ID = this.qpdManager.FindRecordIDWithProductCode(
                 devProductCode,
-                oudoorDevice.Class,
+                outdoorDevice.Class,
                 false);
 
-            oudoorDevice.Variants[0].ID = this.qpdManager.FindRecordIDWithProductCode(
+            outdoorDevice.Variants[0].ID = this.qpdManager.FindRecordIDWithProductCode(
                 devVariantProductCode,
-                oudoorDevice.Class,
+                outdoorDevice.Class,
                 true);
 
             // Supply component ID used to fetch 3D data
@@ -802,7 +800,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 true);
 
             // Fetch supply component data to get connectors and Port (shape ID and Size).
-            var oudoorCompStream = qpdManager.GetQmodelStreamForRecord((uint)MagiDefines.QPD_Ventilation_Tables.MAGI_TTABLE_DEVICE_DIM, exhsDevice.ID);
+            var exhaustCompStream = qpdManager.GetQmodelStreamForRecord((uint)MagiDefines.QPD_Ventilation_Tables.MAGI_TTABLE_DEVICE_DIM, exhsDevice.ID);
             if (this.qpdManager.FetchEqualRec(
                 (uint)MagiDefines.QPD_Ventilation_Tables.MAGI_TTABLE_DEVICE_DIM,
                 exhsDevice.Variants[0].ID))
@@ -810,7 +808,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                 var qmodelParams = this.qpdManager.GetStringAttribute((short)MagiDefines.QPD_Ventilation_Columns.MAGI_DEVICE_MODEL_PARAMS);
 
                 // Get connections defined in Qmodel.
-                var combinationStubs = this.GetPartConnections(ref oudoorCompStream, qmodelParams, exhsDevice.Class, (int)MagiDefines.CONNECTOR_IDs.ECID_Combination01, (int)MagiDefines.CONNECTOR_IDs.ECID_Combination06);
+                var combinationStubs = this.GetPartConnections(ref exhaustCompStream, qmodelParams, exhsDevice.Class, (int)MagiDefines.CONNECTOR_IDs.ECID_Combination01, (int)MagiDefines.CONNECTOR_IDs.ECID_Combination06);
 
                 int shapeID = 0;
                 double height = 0;
@@ -837,7 +835,7 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                     List<double> silencerHz = new List<double>();
                     if (this.qpdManager.FetchEqualRec(
                                                        (uint)MagiDefines.QPD_Ventilation_Tables.MAGI_TTABLE_DEVICE,
-                                                       oudoorDevice.Variants[0].ID))
+                                                       outdoorDevice.Variants[0].ID))
                     {
                         dpCurve = this.qpdManager.GetDpCurveAttribute();
                         silencerHz = this.qpdManager.GetAttenuationAttribute();
@@ -865,13 +863,13 @@ namespace BelviLix.Plugins.AutoCAD.Ventilation
                             CustomerData.CustomerSpecificData.QpdDBFilename,
                             "dOutdoorType",
                             "PLUGIN",
-                            oudoorDevice.ID,
-                            oudoorDevice.Variants[0].ID);
+                            outdoorDevice.ID,
+                            outdoorDevice.Variants[0].ID);
 
                         magiCom.LinkStubToProduct(
                             betweenStubOut,
-                            oudoorDevice.ID,
-                            oudoorDevice.Variants[0].ID,
+                            outdoorDevice.ID,
+                            outdoorDevice.Variants[0].ID,
                             "AOD");
                     }
 
