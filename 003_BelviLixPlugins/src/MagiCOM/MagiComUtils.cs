@@ -220,7 +220,7 @@ namespace BelviLix.Plugins.MagiCOM
                     }
                 }
 
-                if (_return.ShapeId == 0) // circular
+                if (_return.ShapeId == (int)MagiDefines.EWA_DuctShapeID.CIRCULAR) // circular
                 {
                     attributeName = string.Format("/part/connection[{0}]/ductsize/diameter", connInd);
                     ret = mc.GetPartAtt(handle, attributeName, out attribute);
@@ -482,11 +482,11 @@ namespace BelviLix.Plugins.MagiCOM
                 xmlw.WriteElementString("ID", conn.ShapeID.ToString());
                 xmlw.WriteEndElement();   // Shape
 
-                if (conn.ShapeID == 0)
+                if (conn.ShapeID == (int)MagiDefines.EWA_DuctShapeID.CIRCULAR)
                 {
                     xmlw.WriteElementString("Diameter", TypeConversion.NPVtoString(conn.Diameter));
                 }
-                else if (conn.ShapeID == 1)
+                else if (conn.ShapeID == (int)MagiDefines.EWA_DuctShapeID.RECTANGULAR)
                 {
                     xmlw.WriteElementString("Width", TypeConversion.NPVtoString(conn.Width));
                     xmlw.WriteElementString("Height", TypeConversion.NPVtoString(conn.Height));
@@ -1258,7 +1258,7 @@ namespace BelviLix.Plugins.MagiCOM
         /// <param name="Position">The point where the item will be inserted.</param>
         /// <param name="Direction">The reference point.</param>
         /// <param name="Normal">The normal to the item.</param>
-        /// <param name="PipeSegmantACADHandle">The segment to create a connection to.</param>
+        /// <param name="PipeSegmentACADHandle">The segment to create a connection to.</param>
         /// <param name="IsSizeLocked">Locked flag.</param>
         /// <returns>BelviLix Cad handle.</returns>
         public string CreateValve(
@@ -1270,7 +1270,7 @@ namespace BelviLix.Plugins.MagiCOM
             Point3D Position,
             Vector3D Direction,
             Vector3D Normal,
-            string PipeSegmantACADHandle,
+            string PipeSegmentACADHandle,
             bool IsSizeLocked)
         {
             StringBuilder sb = new StringBuilder();
@@ -1312,7 +1312,7 @@ namespace BelviLix.Plugins.MagiCOM
             xmlw.WriteEndElement();   // Normal
 
             xmlw.WriteStartElement("Connection");
-            xmlw.WriteElementString("ConnectedTo", PipeSegmantACADHandle);
+            xmlw.WriteElementString("ConnectedTo", PipeSegmentACADHandle);
             xmlw.WriteEndElement();   // Connection
 
             xmlw.WriteEndElement();   // Part
@@ -1956,8 +1956,7 @@ namespace BelviLix.Plugins.MagiCOM
         public bool IsPartRectangular(string PartHandle)
         {
             int check = this.GetPartAttribute<int>(PartHandle, "/Part/Shape/ID");
-            bool isRectangular = check == 1;
-            return isRectangular;
+            return check == (int)MagiDefines.EWA_DuctShapeID.RECTANGULAR;
         }
         
             public void MovePart(
@@ -2047,7 +2046,7 @@ namespace BelviLix.Plugins.MagiCOM
     
 [SuppressMessage("StyleCop.CSharp.DocumentationRules", "SA1650:ElementDocumentationMustBeSpelledCorrectly", Justification = "Reviewed")]
         [SuppressMessage("StyleCop.CSharp.DocumentationRules", "SA1651:DoNotUsePlaceholderElements", Justification = "Reviewed.")]
-        public void CreateProductPackage(string mainPartHandle, AcadHandlesList partHandles, string Behaviour_Move, string Behaviour_Hinding, string Behaviour_BOM, string Behaviour_Calculation)
+        public void CreateProductPackage(string mainPartHandle, AcadHandlesList partHandles, string Behaviour_Move, string Behaviour_Hiding, string Behaviour_BOM, string Behaviour_Calculation)
     {
         this.SetPackagePartList(mainPartHandle, partHandles);
 
@@ -2057,9 +2056,9 @@ namespace BelviLix.Plugins.MagiCOM
             this.SetPartAttribute(mainPartHandle, "/Part/Package/Behaviour/MOVE", Behaviour_Move);
         }
 
-        if (!string.IsNullOrEmpty(Behaviour_Hinding))
+        if (!string.IsNullOrEmpty(Behaviour_Hiding))
         {
-            this.SetPartAttribute(mainPartHandle, "/Part/Package/Behaviour/Hiding", Behaviour_Hinding);
+            this.SetPartAttribute(mainPartHandle, "/Part/Package/Behaviour/Hiding", Behaviour_Hiding);
         }
 
         if (!string.IsNullOrEmpty(Behaviour_BOM))
@@ -2293,7 +2292,7 @@ namespace BelviLix.Plugins.MagiCOM
             {
                 foreach (string subHandle in GetPackagePartList(handle))
                 {
-                    if (this.GetPartAttribute<int>(subHandle, "/part/system/type/id") == 20)
+                    if (this.GetPartAttribute<int>(subHandle, "/part/system/type/id") == (int)MagiDefines.EWA_SystemType.EWA_SYSTEM_HEATING)
                     {
                         systemIds.Add(this.GetPartAttribute<string>(subHandle, "/part/system/id"));
                     }
@@ -2365,7 +2364,7 @@ namespace BelviLix.Plugins.MagiCOM
         /// Check that BelviLix is loaded and that MCE area present.
         /// </summary>
         /// <returns>MCE area tag or empty string if not.</returns>
-        public string GetMarketAreaFoMCE()
+        public string GetMarketAreaForMCE()
         {
             bool logErrors = mc.LogErrors;
             mc.LogErrors = false;
@@ -2660,17 +2659,17 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
             }
 
             userCodeStr = string.Empty;
-            int num = 0;
+            int userCodeNumber = 0;
             bool isInUse = false;
             do
             {
                 isInUse = false;
-                num++;
+                userCodeNumber++;
                 if (UserCodePostfixes != null)
                 {
                     foreach (var v in UserCodePostfixes)
                     {
-                        userCodeStr = UserCodeTemplate + num.ToString() + v;
+                        userCodeStr = UserCodeTemplate + userCodeNumber.ToString() + v;
                         if (uStringCache.Count > 0 && uStringCache.ContainsKey(userCodeStr))
                         {
                             isInUse = true;
@@ -2681,7 +2680,7 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
 
                 if (!isInUse)
                 {
-                    userCodeStr = UserCodeTemplate + num.ToString();
+                    userCodeStr = UserCodeTemplate + userCodeNumber.ToString();
                 }
             }
             while (uStringCache.Count > 0 && uStringCache.ContainsKey(userCodeStr));
@@ -2813,8 +2812,8 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
             unit = string.Empty;
             label = string.Empty;
 
-            int ductVelocityUnitId = 2;
-            GetFlowUnitAndLabelWithUnitId(this.GetPartAttribute<string>(null, "/project/ductwork/unitgroup[" + ductVelocityUnitId.ToString() + "]/unit/id"), ref unit, ref label);
+            int ductFlowUnitGroupIndex = 2;
+            GetFlowUnitAndLabelWithUnitId(this.GetPartAttribute<string>(null, "/project/ductwork/unitgroup[" + ductFlowUnitGroupIndex.ToString() + "]/unit/id"), ref unit, ref label);
         }
 
         public void GetPipingFlowUnitAndLabel(out string unit, out string label)
@@ -2822,8 +2821,8 @@ public int AddDuctSizeToDuctSerie(string serieID, string ductSize, string bendRD
             unit = string.Empty;
             label = string.Empty;
 
-            int pipeVelocityUnitId = 2;
-            GetFlowUnitAndLabelWithUnitId(this.GetPartAttribute<string>(null, "/project/heating/unitgroup[" + pipeVelocityUnitId.ToString() + "]/unit/id"), ref unit, ref label);
+            int pipeFlowUnitGroupIndex = 2;
+            GetFlowUnitAndLabelWithUnitId(this.GetPartAttribute<string>(null, "/project/heating/unitgroup[" + pipeFlowUnitGroupIndex.ToString() + "]/unit/id"), ref unit, ref label);
         }
 
         /// <summary>

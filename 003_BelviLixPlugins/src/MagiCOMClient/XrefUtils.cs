@@ -116,7 +116,7 @@ namespace BelviLix.Plugins.MagiCOMClient
                     }
                     finally
                     {
-                        if (fileOpen == true)
+                        if (fileOpen)
                         {
                             // Close it
                             curDoc.CloseAndDiscard();

@@ -25,9 +25,9 @@ namespace Autodesk.AutoCAD.EditorInput
             ParameterExpression paramArgs = Expression.Parameter(typeof(object[]), "args");
             
             MethodCallExpression methodCall = Expression.Call(paramObject, method, paramArgs);
-            Expression<Func<Editor, object[], PromptStatus>> lamda = Expression.Lambda<Func<Editor, object[], PromptStatus>>(methodCall, paramObject, paramArgs);
+            Expression<Func<Editor, object[], PromptStatus>> lambda = Expression.Lambda<Func<Editor, object[], PromptStatus>>(methodCall, paramObject, paramArgs);
 
-            return lamda.Compile();
+            return lambda.Compile();
         }
     }
 }
