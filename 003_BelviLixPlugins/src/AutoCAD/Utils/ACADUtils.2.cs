@@ -362,7 +362,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
         /// </summary>
         System.Drawing.Point OrbitView(System.Drawing.Point location, System.Drawing.Size client_rectangle_size)
         {
-            double deltaAlpha = (1.570796326795);
+            double deltaAlpha = 1.570796326795;
             System.Drawing.Rectangle viewportRectangle;
             // Viewport extents are fractions of the client area, so multiplying by the client size
             // gives pixels.
@@ -673,9 +673,9 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             }
 
             // The entities are transformed by a new matrix rebuilt from the same 16 values.
-            double[] Array = dispMatrix.ToArray();
+            double[] matrixValues = dispMatrix.ToArray();
 
-            Autodesk.AutoCAD.Geometry.Matrix3d dispMatrixCopy = new Autodesk.AutoCAD.Geometry.Matrix3d(Array);
+            Autodesk.AutoCAD.Geometry.Matrix3d dispMatrixCopy = new Autodesk.AutoCAD.Geometry.Matrix3d(matrixValues);
 
             foreach (Entity ent in entitiesList)
             {

@@ -248,8 +248,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                     model_block_table_record.AppendEntity(blockRef);
                     t.AddNewlyCreatedDBObject(blockRef, true);
                     t.Commit();
-                    Handle handle = blockRef.Handle;
-                    return handle.ToString();
+                    return blockRef.Handle.ToString();
                 }
         }
 
@@ -461,15 +460,14 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                         {
                             BlockTable bt = t.GetObject(doc.Database.BlockTableId, OpenMode.ForRead) as BlockTable;
                             BlockTableRecord btr = t.GetObject(bt[BlockTableRecord.ModelSpace], OpenMode.ForWrite) as BlockTableRecord;
-                            var polyline = new Line(new Point3d(startPoint.X, startPoint.Y, startPoint.Z), new Point3d(endPoint.X, endPoint.Y, endPoint.Z));
+                            var line = new Line(new Point3d(startPoint.X, startPoint.Y, startPoint.Z), new Point3d(endPoint.X, endPoint.Y, endPoint.Z));
 
-                            polyline.TransformBy(doc.Editor.CurrentUserCoordinateSystem);
-                            ObjectId id = btr.AppendEntity(polyline);
-                            t.AddNewlyCreatedDBObject(polyline, true);
+                            line.TransformBy(doc.Editor.CurrentUserCoordinateSystem);
+                            ObjectId id = btr.AppendEntity(line);
+                            t.AddNewlyCreatedDBObject(line, true);
                             t.Commit();
 
-                            Handle handle = id.Handle;
-                            return handle.ToString();
+                            return id.Handle.ToString();
                         }
                         catch (System.Exception e2)
                         {
@@ -525,7 +523,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
 
         public static string InsertDxfBlock(string DxfFileName, string BlockName)
         {
-            zmCurrentUCS = Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem;
+            mCurrentUCS = Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem;
 
             string symbol_id = "";
             if (!File.Exists(DxfFileName))
@@ -554,7 +552,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                 new ApplicationException(e.Message);
             }
 
-            Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem = zmCurrentUCS;
+            Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem = mCurrentUCS;
             return symbol_id;
         }
         public static String GetSafeBlockNameFromDxfFileName(String dxf_file_name)
@@ -573,12 +571,12 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                 {
                     try
                     {
-                        BlockTable symbol_db_db = t.GetObject(doc.BlockTableId, OpenMode.ForRead, false, true) as BlockTable;
-                        if (symbol_db_db != null)
+                        BlockTable blockTable = t.GetObject(doc.BlockTableId, OpenMode.ForRead, false, true) as BlockTable;
+                        if (blockTable != null)
                         {
-                            if (symbol_db_db.Has(BlockName))
+                            if (blockTable.Has(BlockName))
                             {
-                                BlockTableRecord symbol = t.GetObject(symbol_db_db[BlockName], OpenMode.ForRead, false, true) as BlockTableRecord;
+                                BlockTableRecord symbol = t.GetObject(blockTable[BlockName], OpenMode.ForRead, false, true) as BlockTableRecord;
 
                                 if (symbol != null)
                                 {
@@ -610,12 +608,12 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                 {
                     try
                     {
-                        BlockTable symbol_db_db = t.GetObject(doc.BlockTableId, OpenMode.ForRead, false, true) as BlockTable;
-                        if (symbol_db_db != null)
+                        BlockTable blockTable = t.GetObject(doc.BlockTableId, OpenMode.ForRead, false, true) as BlockTable;
+                        if (blockTable != null)
                         {
-                            if (symbol_db_db.Has(BlockName))
+                            if (blockTable.Has(BlockName))
                             {
-                                BlockTableRecord symbol = t.GetObject(symbol_db_db[BlockName], OpenMode.ForRead, false, true) as BlockTableRecord;
+                                BlockTableRecord symbol = t.GetObject(blockTable[BlockName], OpenMode.ForRead, false, true) as BlockTableRecord;
                                 if (symbol != null)
                                 {
                                     BlockReference blockRef = new BlockReference(new Point3d(), symbol.Id);
@@ -776,7 +774,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             {
             }
 
-            return false; ;
+            return false;
         }
 
         public static short GetACADColorIndexFromRGB(System.Windows.Media.Color rgb_color)
@@ -787,7 +785,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
         public static System.Windows.Media.Color GetRGBFromACADColorIndex(short color_index)
         {
             Autodesk.AutoCAD.Colors.Color retVal = Autodesk.AutoCAD.Colors.Color.FromColorIndex(ColorMethod.ByAci, color_index);
-            return System.Windows.Media.Color.FromRgb((byte)retVal.Red, (byte)retVal.Green, (byte)retVal.Blue);
+            return System.Windows.Media.Color.FromRgb(retVal.Red, retVal.Green, retVal.Blue);
         }
 
         public static bool GetActiveViewPortInfo(ref double height, ref double width, ref Point3d target, ref Vector3d viewDir, ref double viewTwist, bool getViewCenter)
@@ -894,14 +892,14 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             return AcadPointToDotNetPoint(acad_point);
         }
 
-        static Autodesk.AutoCAD.Geometry.Matrix3d zmCurrentUCS;
+        static Autodesk.AutoCAD.Geometry.Matrix3d mCurrentUCS;
 
         public static void RestoreCurrentCoordinateSystem()
         {
-            if (!(zmCurrentUCS.CoordinateSystem3d.Xaxis.Equals(zmCurrentUCS.CoordinateSystem3d.Yaxis)
-                && zmCurrentUCS.CoordinateSystem3d.Xaxis.Equals(zmCurrentUCS.CoordinateSystem3d.Zaxis)))
+            if (!(mCurrentUCS.CoordinateSystem3d.Xaxis.Equals(mCurrentUCS.CoordinateSystem3d.Yaxis)
+                && mCurrentUCS.CoordinateSystem3d.Xaxis.Equals(mCurrentUCS.CoordinateSystem3d.Zaxis)))
             {
-                Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem = zmCurrentUCS;
+                Application.DocumentManager.MdiActiveDocument.Editor.CurrentUserCoordinateSystem = mCurrentUCS;
             }
         }
 
@@ -1064,7 +1062,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
         {
             Document mdiActiveDocument = Application.DocumentManager.MdiActiveDocument;
             ViewTableRecord viewTableRecord = mdiActiveDocument.Editor.GetCurrentView();
-            string viename = mdiActiveDocument.Editor.GetCurrentView().Name;
+            string viewName = mdiActiveDocument.Editor.GetCurrentView().Name;
             Vector3d viewDirection = viewTableRecord.ViewDirection;
             return AcadVectorToDotNetVector(viewDirection.GetNormal());
         }
@@ -1296,9 +1294,9 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                             return handles;
                         }
 
-                        BlockTableRecordEnumerator item = btr.GetEnumerator();
-                        while(item.MoveNext())
-                           handles.Add(item.Current.Handle.ToString());
+                        BlockTableRecordEnumerator btre_enumerator = btr.GetEnumerator();
+                        while(btre_enumerator.MoveNext())
+                           handles.Add(btre_enumerator.Current.Handle.ToString());
 
                     }
                 }

@@ -57,7 +57,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
 					{
 						// While this is set, CancelJiggling sends Escape keys to end the pending
 						// drag.
-						jigglinStarted = true;
+						jigglingStarted = true;
 
 						try
 						{
@@ -169,7 +169,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             }
 
             // The flags are cleared on every exit, so a later CancelJiggling sends nothing.
-            jigglinStarted = false;
+            jigglingStarted = false;
             cancelCalled = false;
 
             return result;
@@ -181,7 +181,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
         /// </summary>
         public static void CancelJiggling()
         {
-            if (jigglinStarted)
+            if (jigglingStarted)
             {
                 Autodesk.AutoCAD.ApplicationServices.Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
                 if (cancelCalled == false)
@@ -284,7 +284,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             return returnList;
         }
 
-        private static bool jigglinStarted = false;
+        private static bool jigglingStarted = false;
         private static bool cancelCalled = false;
     }
 }

@@ -61,7 +61,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             {
                 return SamplerStatus.Cancel;
             }
-            else if (PPR.Value.Equals(endPoint) == true)
+            else if (PPR.Value.Equals(endPoint))
             {
                 // An unchanged point reports NoChange, so the line is not redrawn; endPoint starts
                 // at the default origin, so a first point at the origin also reports NoChange.

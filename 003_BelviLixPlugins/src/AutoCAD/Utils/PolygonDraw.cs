@@ -36,11 +36,11 @@ namespace BelviLix.Plugins.AutoCAD.Utils
             // The first pick is in UCS and is moved into world coordinates once; every later start
             // is the last line's end, which the jig already gives in world coordinates.
             Point3d startPoint = ppr.Value.TransformBy( editor.CurrentUserCoordinateSystem );
-            // previousPoint is never updated, so it always holds the first click and serves both
+            // firstPoint is never updated, so it always holds the first click and serves both
             // as the closing test and as the end of the closing line.
-            Point3d previousPoint = startPoint;
-            bool flag = true;
-            while(flag)
+            Point3d firstPoint = startPoint;
+            bool keepDrawing = true;
+            while(keepDrawing)
             {
                 Line line = new Line( startPoint, startPoint );
                 LineJigger jig = new LineJigger( line );
@@ -66,9 +66,9 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                     startPoint = jig.LineEntity.EndPoint;
                     // Ending a line on the first point stops the loop with no extra line, because
                     // that line already closes the outline.
-                    if(previousPoint.IsEqualTo(startPoint))
+                    if(firstPoint.IsEqualTo(startPoint))
                     {
-                        flag = false;
+                        keepDrawing = false;
                     }
                 }
                 else
@@ -80,7 +80,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                             BlockTable bt = tr.GetObject( db.BlockTableId, OpenMode.ForRead ) as BlockTable;
                             BlockTableRecord btr = tr.GetObject( bt[ BlockTableRecord.ModelSpace ], OpenMode.ForWrite ) as BlockTableRecord;
                             
-                            Line closingLine = new Line( startPoint, previousPoint );
+                            Line closingLine = new Line( startPoint, firstPoint );
 
                             btr.AppendEntity( closingLine );
                             tr.AddNewlyCreatedDBObject( closingLine, true );
@@ -105,7 +105,7 @@ namespace BelviLix.Plugins.AutoCAD.Utils
                     // disposed; any status other than None or Cancel also ends the loop and keeps
                     // the points gathered so far.
                     line.Dispose();
-                    flag = false;
+                    keepDrawing = false;
                 }
             }
             return polygonPoints;
