@@ -352,7 +352,7 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                 }
 
                 // Faces outside of the unit, ie. into the casing
-                ACADUtils.CreateArrow(ref result, con.Position, con.Direction, con.Normal, arrowlength, (int)ACADUtils.GetACADColorIndexFromRGB(systemColor), con.IsFlowInsideUnit() && ahu.IsComponent == false);
+                ACADUtils.CreateArrow(ref result, con.Position, con.Direction, con.Normal, arrowlength, ACADUtils.GetACADColorIndexFromRGB(systemColor), con.IsFlowInsideUnit() && ahu.IsComponent == false);
             }
 
             // Returns an empty list when the unit is null, as well as when it has no connections.
