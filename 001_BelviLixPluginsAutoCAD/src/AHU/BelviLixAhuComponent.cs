@@ -99,10 +99,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         public bool InsertAsDuctComponent(out bool insertedToDuct)
         {
             insertedToDuct = false;
-            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
-            Point3D point = valneRaUtils.GetPartAttribute<Point3D>(Handle, "/part/position/wcs");
-            Vector3D dir = valneRaUtils.GetPartAttribute<Vector3D>(Handle, "/part/direction/wcs");
-            Vector3D normal = valneRaUtils.GetPartAttribute<Vector3D>(Handle, "/part/normal/wcs");
+            MagiComUtils magiComUtils = MagiComUtils.GetMagiComUtilsInstance();
+            Point3D point = magiComUtils.GetPartAttribute<Point3D>(Handle, "/part/position/wcs");
+            Vector3D dir = magiComUtils.GetPartAttribute<Vector3D>(Handle, "/part/direction/wcs");
+            Vector3D normal = magiComUtils.GetPartAttribute<Vector3D>(Handle, "/part/normal/wcs");
             Point3D searchAreaPos1, searchAreaPos2;
 
             GetSearchAreaCoordinates(dir, point, out searchAreaPos1, out searchAreaPos2);
@@ -113,10 +113,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             
             if (ValidateConnectingToDuct(point, searchAreaPos1, searchAreaPos2, ref ductToConnect, ref retry))
             {
-                Point3D ductPos = valneRaUtils.GetPartAttribute<Point3D>(ductToConnect, "/part/position/wcs");
-                Vector3D ductDir = valneRaUtils.GetPartAttribute<Vector3D>(ductToConnect, "/part/direction/wcs");
-                Point3D ductConnPos1 = valneRaUtils.GetPartAttribute<Point3D>(ductToConnect, "/part/connection[0]/position/wcs");
-                Point3D ductConnPos2 = valneRaUtils.GetPartAttribute<Point3D>(ductToConnect, "/part/connection[1]/position/wcs");
+                Point3D ductPos = magiComUtils.GetPartAttribute<Point3D>(ductToConnect, "/part/position/wcs");
+                Vector3D ductDir = magiComUtils.GetPartAttribute<Vector3D>(ductToConnect, "/part/direction/wcs");
+                Point3D ductConnPos1 = magiComUtils.GetPartAttribute<Point3D>(ductToConnect, "/part/connection[0]/position/wcs");
+                Point3D ductConnPos2 = magiComUtils.GetPartAttribute<Point3D>(ductToConnect, "/part/connection[1]/position/wcs");
 
                 Point3D movePointToDuct =   AlignPartWithTheDuct(ductToConnect, ductConnPos1, ductConnPos2, false);
                 searchAreaPos1 = movePointToDuct;
@@ -124,29 +124,29 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                 searchAreaPos2 = movePointToDuct;
                 searchAreaPos2 = searchAreaPos2 + ((-1 * ductDir) * Length);
 
-                string jointPartHandle = valneRaUtils.CreateJointPart(ductToConnect, new Point3D(searchAreaPos1.X, searchAreaPos1.Y, searchAreaPos1.Z));
+                string jointPartHandle = magiComUtils.CreateJointPart(ductToConnect, new Point3D(searchAreaPos1.X, searchAreaPos1.Y, searchAreaPos1.Z));
                 string jointPartDuct, jointPartDuct2;
-                valneRaUtils.GetTwoConnectedParts(jointPartHandle, out jointPartDuct, out jointPartDuct2);
+                magiComUtils.GetTwoConnectedParts(jointPartHandle, out jointPartDuct, out jointPartDuct2);
                 Point3D point3D = new Point3D(searchAreaPos2.X, searchAreaPos2.Y, searchAreaPos2.Z);
                 
-                string closerDuctHandle = FindCloserDuct(valneRaUtils, point3D, jointPartDuct, jointPartDuct2);
+                string closerDuctHandle = FindCloserDuct(magiComUtils, point3D, jointPartDuct, jointPartDuct2);
                 
-                string jointPartHandle2 = valneRaUtils.CreateJointPart(closerDuctHandle, new Point3D(searchAreaPos2.X, searchAreaPos2.Y, searchAreaPos2.Z));
+                string jointPartHandle2 = magiComUtils.CreateJointPart(closerDuctHandle, new Point3D(searchAreaPos2.X, searchAreaPos2.Y, searchAreaPos2.Z));
                 EraseDuctBetweenJointParts(jointPartHandle, jointPartHandle2);
                 AlignPartWithTheDuct(ductToConnect, ductConnPos1, ductConnPos2);
 
                 string connectionHandle1 = ((BelviLixAhuConnection)this.Connections[0]).Handle;
                 string connectionHandle2 = ((BelviLixAhuConnection)this.Connections[1]).Handle;
-                Point3D connectionPoint1 = valneRaUtils.GetPartAttribute<Point3D>(connectionHandle1, "/part/position/wcs");
-                Vector3D connectionNormal1 = valneRaUtils.GetPartAttribute<Vector3D>(connectionHandle1, "/part/normal/wcs");
-                Vector3D connectionDir1 = valneRaUtils.GetPartAttribute<Vector3D>(connectionHandle1, "/part/direction/wcs");
-                Point3D connectionPoint2 = valneRaUtils.GetPartAttribute<Point3D>(connectionHandle2, "/part/connection[1]/position/wcs");
+                Point3D connectionPoint1 = magiComUtils.GetPartAttribute<Point3D>(connectionHandle1, "/part/position/wcs");
+                Vector3D connectionNormal1 = magiComUtils.GetPartAttribute<Vector3D>(connectionHandle1, "/part/normal/wcs");
+                Vector3D connectionDir1 = magiComUtils.GetPartAttribute<Vector3D>(connectionHandle1, "/part/direction/wcs");
+                Point3D connectionPoint2 = magiComUtils.GetPartAttribute<Point3D>(connectionHandle2, "/part/connection[1]/position/wcs");
 
-                string idSeries = valneRaUtils.GetPartAttribute<string>(jointPartDuct, "/part/serie/id");
-                string closerDuctHandle1 = this.FindCloserDuct(valneRaUtils, connectionPoint1, jointPartHandle, jointPartHandle2);
-                CreateDuct(valneRaUtils, ((BelviLixAhuConnection)this.Connections[0]), connectionHandle1, connectionPoint1, closerDuctHandle1, connectionNormal1, idSeries);
-                string closerDuctHandle2 = this.FindCloserDuct(valneRaUtils, connectionPoint2, jointPartHandle, jointPartHandle2);
-                CreateDuct(valneRaUtils, ((BelviLixAhuConnection)this.Connections[1]), connectionHandle2, connectionPoint2, closerDuctHandle2, connectionNormal1, idSeries);
+                string idSeries = magiComUtils.GetPartAttribute<string>(jointPartDuct, "/part/serie/id");
+                string closerDuctHandle1 = this.FindCloserDuct(magiComUtils, connectionPoint1, jointPartHandle, jointPartHandle2);
+                CreateDuct(magiComUtils, ((BelviLixAhuConnection)this.Connections[0]), connectionHandle1, connectionPoint1, closerDuctHandle1, connectionNormal1, idSeries);
+                string closerDuctHandle2 = this.FindCloserDuct(magiComUtils, connectionPoint2, jointPartHandle, jointPartHandle2);
+                CreateDuct(magiComUtils, ((BelviLixAhuConnection)this.Connections[1]), connectionHandle2, connectionPoint2, closerDuctHandle2, connectionNormal1, idSeries);
 
                 EraseJointParts(jointPartHandle, jointPartHandle2);
                 insertedToDuct = true;
@@ -158,10 +158,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             return true;
         }
 
-        private string FindCloserDuct(MagiComUtils valneRaUtils, Point3D point, string duct1, string duct2)
+        private string FindCloserDuct(MagiComUtils magiComUtils, Point3D point, string duct1, string duct2)
         {
-            Point3D rp1p1 = valneRaUtils.GetPartAttribute<Point3D>(duct1, "/part/connection[0]/position/wcs");
-            Point3D rp1p2 = valneRaUtils.GetPartAttribute<Point3D>(duct1, "/part/connection[1]/position/wcs");
+            Point3D rp1p1 = magiComUtils.GetPartAttribute<Point3D>(duct1, "/part/connection[0]/position/wcs");
+            Point3D rp1p2 = magiComUtils.GetPartAttribute<Point3D>(duct1, "/part/connection[1]/position/wcs");
 
             Vector3D lp1 = new Vector3D(point.X - rp1p1.X, point.Y - rp1p1.Y, point.Z - rp1p1.Z);
             Vector3D lp2 = new Vector3D(point.X - rp1p2.X, point.Y - rp1p2.Y, point.Z - rp1p2.Z);
@@ -176,8 +176,8 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                 closerDuctCon1 = rp1p2;
             }
 
-            Point3D rp2p1 = valneRaUtils.GetPartAttribute<Point3D>(duct2, "/part/connection[0]/position/wcs");
-            Point3D rp2p2 = valneRaUtils.GetPartAttribute<Point3D>(duct2, "/part/connection[1]/position/wcs");
+            Point3D rp2p1 = magiComUtils.GetPartAttribute<Point3D>(duct2, "/part/connection[0]/position/wcs");
+            Point3D rp2p2 = magiComUtils.GetPartAttribute<Point3D>(duct2, "/part/connection[1]/position/wcs");
 
             Vector3D lp3 = new Vector3D(point.X - rp2p1.X, point.Y - rp2p1.Y, point.Z - rp2p1.Z);
             Vector3D lp4 = new Vector3D(point.X - rp2p2.X, point.Y - rp2p2.Y, point.Z - rp2p2.Z);
@@ -241,7 +241,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             pos2 = ACADUtils.MovePointByVector(pos2, widthVec);
         }
 
-        private void CreateDuct(MagiComUtils valneRaUtils, 
+        private void CreateDuct(MagiComUtils magiComUtils, 
                                 BelviLixAhuConnection connection, 
                                 string connHandle, 
                                 Point3D connPoint, 
@@ -251,7 +251,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
         {
             if (this.Connections[0].IsCircular())
             {
-                valneRaUtils.CreateDuct(
+                magiComUtils.CreateDuct(
                     connHandle,
                     connPoint,
                     jointPartHandle,
@@ -266,7 +266,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             }
             else
             {
-                valneRaUtils.CreateDuct(
+                magiComUtils.CreateDuct(
                     connHandle,
                     connPoint,
                     jointPartHandle,
@@ -288,11 +288,11 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                                              Point3D connectionPoint2Duct, 
                                              bool movePart = true)
         {
-            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
-            Point3D partPos = valneRaUtils.GetPartAttribute<Point3D>(this.Handle, "/part/position/wcs");
-            Point3D ductPos = valneRaUtils.GetPartAttribute<Point3D>(ductHandle, "/part/position/wcs");
-            Vector3D ductDir = valneRaUtils.GetPartAttribute<Vector3D>(ductHandle, "/part/direction/wcs");
-            Vector3D ductNormal = valneRaUtils.GetPartAttribute<Vector3D>(ductHandle, "/part/normal/wcs");
+            MagiComUtils magiComUtils = MagiComUtils.GetMagiComUtilsInstance();
+            Point3D partPos = magiComUtils.GetPartAttribute<Point3D>(this.Handle, "/part/position/wcs");
+            Point3D ductPos = magiComUtils.GetPartAttribute<Point3D>(ductHandle, "/part/position/wcs");
+            Vector3D ductDir = magiComUtils.GetPartAttribute<Vector3D>(ductHandle, "/part/direction/wcs");
+            Vector3D ductNormal = magiComUtils.GetPartAttribute<Vector3D>(ductHandle, "/part/normal/wcs");
             Point3D partMovePoint = partPos;
 
             Vector3D distance = ACADUtils.GetDistanceFromLineVector(partMovePoint, connectionPoint1Duct, connectionPoint2Duct);
@@ -300,23 +300,23 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             
             if (movePart)
             {
-                valneRaUtils.MovePart(new AcadHandlesList(this.Handle), partPos, this.Direction, this.Normal, partMovePoint, ductDir, ductNormal);
-                Point3D newPartPos = valneRaUtils.GetPartAttribute<Point3D>(this.Handle, "/part/position/wcs");
-                Vector3D newPartDir = valneRaUtils.GetPartAttribute<Vector3D>(this.Handle, "/part/direction/wcs");
-                Vector3D newPartNormal = valneRaUtils.GetPartAttribute<Vector3D>(this.Handle, "/part/normal/wcs");
+                magiComUtils.MovePart(new AcadHandlesList(this.Handle), partPos, this.Direction, this.Normal, partMovePoint, ductDir, ductNormal);
+                Point3D newPartPos = magiComUtils.GetPartAttribute<Point3D>(this.Handle, "/part/position/wcs");
+                Vector3D newPartDir = magiComUtils.GetPartAttribute<Vector3D>(this.Handle, "/part/direction/wcs");
+                Vector3D newPartNormal = magiComUtils.GetPartAttribute<Vector3D>(this.Handle, "/part/normal/wcs");
 
-                Point3D positionOfConnection1 = valneRaUtils.GetPartAttribute<Point3D>(
+                Point3D positionOfConnection1 = magiComUtils.GetPartAttribute<Point3D>(
                     ((BelviLixAhuConnection)this.Connections[0]).Handle, "/part/position/wcs");
-                Point3D positionOfConnection2 = valneRaUtils.GetPartAttribute<Point3D>(
+                Point3D positionOfConnection2 = magiComUtils.GetPartAttribute<Point3D>(
                     ((BelviLixAhuConnection)this.Connections[0]).Handle, "/part/connection[1]/position/wcs");
-                Vector3D connectionDir1 = valneRaUtils.GetPartAttribute<Vector3D>(
+                Vector3D connectionDir1 = magiComUtils.GetPartAttribute<Vector3D>(
                     ((BelviLixAhuConnection)this.Connections[0]).Handle, "/part/direction/wcs");
-                Vector3D connectionDir2 = valneRaUtils.GetPartAttribute<Vector3D>(
+                Vector3D connectionDir2 = magiComUtils.GetPartAttribute<Vector3D>(
                     ((BelviLixAhuConnection)this.Connections[0]).Handle, "/part/direction/wcs");
 
                 Vector3D distance2 = ACADUtils.GetDistanceFromLineVector(newPartPos, positionOfConnection1, positionOfConnection2);
                 partMovePoint += distance2;
-                valneRaUtils.MovePart(new AcadHandlesList(this.Handle), newPartPos, newPartDir, newPartNormal, partMovePoint, newPartDir, newPartNormal);
+                magiComUtils.MovePart(new AcadHandlesList(this.Handle), newPartPos, newPartDir, newPartNormal, partMovePoint, newPartDir, newPartNormal);
             }
             return partMovePoint;
         }
@@ -328,19 +328,19 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             ref string ductHandle, 
             ref bool retry)
         {
-            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
+            MagiComUtils magiComUtils = MagiComUtils.GetMagiComUtilsInstance();
 
             if (ductHandle == string.Empty)
             {
                 return false;
             }
 
-            string ductShapeName = valneRaUtils.GetPartAttribute<string>(ductHandle, "/part/shape/name");
+            string ductShapeName = magiComUtils.GetPartAttribute<string>(ductHandle, "/part/shape/name");
 
             if (ductShapeName.ToLower().Contains("rect"))
             {
-                double ductWidth = valneRaUtils.GetPartAttribute<double>(ductHandle, "/part/width");
-                double ductHeight = valneRaUtils.GetPartAttribute<double>(ductHandle, "/part/height");
+                double ductWidth = magiComUtils.GetPartAttribute<double>(ductHandle, "/part/width");
+                double ductHeight = magiComUtils.GetPartAttribute<double>(ductHandle, "/part/height");
 
                 if (ductWidth != this.Connections[0].Width || ductHeight != this.Connections[0].Height)
                 {
@@ -354,7 +354,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             } 
             else
             {
-                double ductDiameter = valneRaUtils.GetPartAttribute<double>(ductHandle, "/part/diameter");
+                double ductDiameter = magiComUtils.GetPartAttribute<double>(ductHandle, "/part/diameter");
 
                 if (ductDiameter != this.Connections[0].Diameter)
                 {
@@ -366,18 +366,18 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                 }
             }
 
-            return ValidateComponentPosition(partPos, ductHandle, valneRaUtils, searchAreaPos1, searchAreaPos2, ref retry);
+            return ValidateComponentPosition(partPos, ductHandle, magiComUtils, searchAreaPos1, searchAreaPos2, ref retry);
         }
 
         private bool ValidateComponentPosition(Point3D partPos, string ductHandle,
-            MagiComUtils valneRaUtils, Point3D searchAreaPos1, Point3D searchAreaPos2, ref bool retry)
+            MagiComUtils magiComUtils, Point3D searchAreaPos1, Point3D searchAreaPos2, ref bool retry)
         {
-            Point3D ductPoint1 = valneRaUtils.GetPartAttribute<Point3D>(ductHandle, "/part/startpoint/wcs");
-            Point3D ductPoint2 = valneRaUtils.GetPartAttribute<Point3D>(ductHandle, "/part/endpoint/wcs");
+            Point3D ductPoint1 = magiComUtils.GetPartAttribute<Point3D>(ductHandle, "/part/startpoint/wcs");
+            Point3D ductPoint2 = magiComUtils.GetPartAttribute<Point3D>(ductHandle, "/part/endpoint/wcs");
 
-            Vector3D ductDir = valneRaUtils.GetPartAttribute<Vector3D>(ductHandle, "/part/direction/wcs");
-            Vector3D ductNormal = valneRaUtils.GetPartAttribute<Vector3D>(ductHandle, "/part/normal/wcs");
-            Vector3D ahuDir = valneRaUtils.GetPartAttribute<Vector3D>(this.Handle, "/part/direction/wcs");
+            Vector3D ductDir = magiComUtils.GetPartAttribute<Vector3D>(ductHandle, "/part/direction/wcs");
+            Vector3D ductNormal = magiComUtils.GetPartAttribute<Vector3D>(ductHandle, "/part/normal/wcs");
+            Vector3D ahuDir = magiComUtils.GetPartAttribute<Vector3D>(this.Handle, "/part/direction/wcs");
 
             if (searchAreaPos1.Z == searchAreaPos2.Z)
             {
@@ -392,8 +392,8 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                 partPos.Y = ductPoint1.Y;
             }
 
-            Point3D ductConnPoint1 = valneRaUtils.GetPartAttribute<Point3D>(ductHandle, "/part/connection[0]/position/wcs");
-            Point3D ductConnPoint2 = valneRaUtils.GetPartAttribute<Point3D>(ductHandle, "/part/connection[1]/position/wcs");
+            Point3D ductConnPoint1 = magiComUtils.GetPartAttribute<Point3D>(ductHandle, "/part/connection[0]/position/wcs");
+            Point3D ductConnPoint2 = magiComUtils.GetPartAttribute<Point3D>(ductHandle, "/part/connection[1]/position/wcs");
 
             partPos = AlignPartWithTheDuct(ductHandle, ductConnPoint1, ductConnPoint2,false);
 
@@ -428,10 +428,10 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
         private void EraseDuctBetweenJointParts(string jointPartHandle, string jointPartHandle2)
         {
-            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
+            MagiComUtils magiComUtils = MagiComUtils.GetMagiComUtilsInstance();
             string d1, d2, d3, d4;
-            valneRaUtils.GetTwoConnectedParts(jointPartHandle, out d1, out d2);
-            valneRaUtils.GetTwoConnectedParts(jointPartHandle2, out d3, out d4);
+            magiComUtils.GetTwoConnectedParts(jointPartHandle, out d1, out d2);
+            magiComUtils.GetTwoConnectedParts(jointPartHandle2, out d3, out d4);
 
             AcadHandlesList handlesList = new AcadHandlesList();
             if (d1 == d3 || d1 == d4)
@@ -442,7 +442,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             {
                 handlesList.Add(d2);
             }
-            valneRaUtils.ErasePart(handlesList);
+            magiComUtils.ErasePart(handlesList);
         }
 
         private void EraseJointParts(string jointPartHandle, string jointPartHandle2)

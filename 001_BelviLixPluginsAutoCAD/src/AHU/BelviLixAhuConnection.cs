@@ -17,21 +17,21 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             {
                 return;
             }
-            MagiComUtils valneRaUtils = MagiComUtils.GetMagiComUtilsInstance();
-            SystemID = valneRaUtils.GetPartAttribute<String>(Handle, "/part/system/id");
-            Name = String.Format("{0} \"{1}\"", valneRaUtils.GetPartAttribute<String>(Handle, "/part/system/UserCode"),
-                valneRaUtils.GetPartAttribute<String>(Handle, "/part/system/Name"));
-            bool previousLogErrors = valneRaUtils.LogErrors;
-            valneRaUtils.LogErrors = false;
+            MagiComUtils magiComUtils = MagiComUtils.GetMagiComUtilsInstance();
+            SystemID = magiComUtils.GetPartAttribute<String>(Handle, "/part/system/id");
+            Name = String.Format("{0} \"{1}\"", magiComUtils.GetPartAttribute<String>(Handle, "/part/system/UserCode"),
+                magiComUtils.GetPartAttribute<String>(Handle, "/part/system/Name"));
+            bool previousLogErrors = magiComUtils.LogErrors;
+            magiComUtils.LogErrors = false;
             double airFlow = 0;
-            if (valneRaUtils.IsPartOfType(Handle, "EWAPART_UNTYPEDFITTING"))
+            if (magiComUtils.IsPartOfType(Handle, "EWAPART_UNTYPEDFITTING"))
             {
-                AcadHandlesList parts = valneRaUtils.GetAllConnectedParts(Handle, true);
+                AcadHandlesList parts = magiComUtils.GetAllConnectedParts(Handle, true);
                 foreach (string part in parts)
                 {
                     if (AcadHandlesList.IsRealAcadHandle(part))
                     {
-                        string result = valneRaUtils.GetPartAttribute<String>(part, "/Part/qv_SizingFlow/ls", String.Empty);
+                        string result = magiComUtils.GetPartAttribute<String>(part, "/Part/qv_SizingFlow/ls", String.Empty);
                         try
                         {
                             if (result != "-")
@@ -40,7 +40,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
                         catch (Exception)
                         {
                             airFlow = 0;
-                            valneRaUtils.LogErrors = previousLogErrors;
+                            magiComUtils.LogErrors = previousLogErrors;
                             throw new ApplicationException("The selected unit is connected to ductwork which is not calculated or ductwork's calculated pressure drop is zero.");
                         }
                         if (airFlow != 0)
@@ -54,12 +54,12 @@ namespace BelviLix.Plugins.AutoCAD.AHU
             {
                 Qv_ls = airFlow;
             }
-            airFlow = valneRaUtils.GetPartAttribute<double>(Handle, "/Part/p_SizingFlow/Pa", 0);
+            airFlow = magiComUtils.GetPartAttribute<double>(Handle, "/Part/p_SizingFlow/Pa", 0);
             if (airFlow != 0)
             {
                 Dp_Pa = airFlow;
             }
-            valneRaUtils.LogErrors = previousLogErrors;
+            magiComUtils.LogErrors = previousLogErrors;
         }
 
         public void WriteConnectionStubDuctData()
