@@ -121,11 +121,7 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                 // The preview is disposed before the control whose handle it draws into.
                 graphicsPreview.Dispose();
                 graphicsPreview = null;
-                foreach (Entity entity in createdEntities)
-                {
-                    entity.Dispose();
-                }
-                createdEntities.Clear();
+                DisposeCreatedEntities();
 
                 GraphicsPreviewControl.Dispose();
                 GraphicsPreviewControl = null;
@@ -158,11 +154,7 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
 
                 graphicsPreview.ErasePreview();
                 // The erased preview no longer draws the entities built for it by the last update.
-                foreach (Entity entity in createdEntities)
-                {
-                    entity.Dispose();
-                }
-                createdEntities.Clear();
+                DisposeCreatedEntities();
                 graphicsPreview.SetVisualStyle(VisualStyleType.Conceptual);
 
                 var doc = Autodesk.AutoCAD.ApplicationServices.Core.Application.DocumentManager.MdiActiveDocument;
@@ -296,6 +288,18 @@ namespace BelviLix.Plugins.AutoCAD.UI.ViewModels
                 // case it shows the cleared preview.
                 graphicsPreview.RefreshView();
             }
+        }
+
+        /// <summary>
+        /// Disposes the entities built for the preview and forgets them.
+        /// </summary>
+        private void DisposeCreatedEntities()
+        {
+            foreach (Entity entity in createdEntities)
+            {
+                entity.Dispose();
+            }
+            createdEntities.Clear();
         }
 
         /// <summary>
