@@ -458,7 +458,7 @@ namespace BelviLix.Plugins.AutoCAD.AHU
 
                     }
                     // Heating/Cooling device - multiple connections also!
-                    else if (productType == "HeatingDevice")
+                    else if (productType == "HeatingDevice" && ConnectedConnections.Count > 0)
                     {
                         var multipleConnectionOrCircuitConnections = new List<BelviLixAhuConnection>();
                         foreach (var connection in ConnectedConnections)
